@@ -711,7 +711,7 @@ namespace SAP.Connector
 		public void Start()
 		{
 			// A call while another status such as Running or Paused is active is ignored.
-			if (status==SAPServerStatus.Starting || status==SAPServerStatus.Stopped)
+			if (status==SAPServerStatus.StartPending || status==SAPServerStatus.Stopped)
 			{
 				// If the worker thread is still running, it is reused instead of starting a second
 				// dispatcher on this instance.
@@ -1213,6 +1213,78 @@ namespace SAP.Connector
 			}
 		}
 		#endregion
+
+		/// <summary>
+		/// Reads the name of the function the partner calls on hRfc.
+		/// </summary>
+		private static RFC_RC GetRfcFunctionName(int hRfc, out string functionName)
+		{
+			IntPtr buf = RfcMarshal.AllocZeroed(31);
+			try
+			{
+				RFC_RC rc = (RFC_RC)RfcApi.RfcGetName(hRfc, buf);
+				functionName = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(buf).Trim();
+				return rc;
+			}
+			finally
+			{
+				System.Runtime.InteropServices.Marshal.FreeHGlobal(buf);
+			}
+		}
+
+		/// <summary>
+		/// Builds the library's arrays for the server method: paramsIn receives what the caller
+		/// sends, paramsOut what the method hands back, and each table has one entry for both. The
+		/// result holds one argument per method parameter, with paramMaps lined up to it; a table
+		/// the caller only receives starts as an empty list.
+		/// </summary>
+		private object[] PrepareServerParameters(Type t, MethodInfo method, out RFC_PARAMETER[] paramsIn,
+			out RFC_PARAMETER[] paramsOut, out RFC_TABLE[] tables, out ParameterMap[] paramMaps)
+		{
+			ParameterInfo[] pis = method.GetParameters();
+			ArrayList parsIn = new ArrayList(), parsOut = new ArrayList(), tabs = new ArrayList();
+			object[] methodParams = new object[pis.Length];
+			paramMaps = new ParameterMap[pis.Length];
+
+			for (int i = 0; i < pis.Length; i++)
+			{
+				RfcParameterAttribute pa = GetParameterRfcAttribute(conn, t, method, pis[i]);
+				if (pa == null)
+					throw new RfcException("Parameter " + pis[i].Name + " of " + method.Name + " has no RfcParameter attribute.");
+
+				ParameterMap pm = RfcMarshal.MapParameter(conn, pis[i], pa);
+				pm.netPosIn = i;
+				if (pm.isTable)
+				{
+					pm.rfcPosIn = pm.rfcPosOut = tabs.Count;
+					tabs.Add(RfcMarshal.NewRfcTable(pa.AbapName, pm));
+					if (pa.Direction == RFCINOUT.OUT && typeof(SAPTable).IsAssignableFrom(pm.t))
+						methodParams[i] = Activator.CreateInstance(pm.t);
+				}
+				else
+				{
+					if (pa.Direction != RFCINOUT.OUT)
+					{
+						pm.rfcPosIn = parsIn.Count;
+						parsIn.Add(RfcMarshal.NewRfcParameter(pa.AbapName, pm));
+					}
+					if (pa.Direction != RFCINOUT.IN)
+					{
+						pm.rfcPosOut = parsOut.Count;
+						parsOut.Add(RfcMarshal.NewRfcParameter(pa.AbapName, pm));
+					}
+				}
+				paramMaps[i] = pm;
+			}
+
+			parsIn.Add(new RFC_PARAMETER());
+			parsOut.Add(new RFC_PARAMETER());
+			tabs.Add(new RFC_TABLE());
+			paramsIn = (RFC_PARAMETER[])parsIn.ToArray(typeof(RFC_PARAMETER));
+			paramsOut = (RFC_PARAMETER[])parsOut.ToArray(typeof(RFC_PARAMETER));
+			tables = (RFC_TABLE[])tabs.ToArray(typeof(RFC_TABLE));
+			return methodParams;
+		}
 
 		#region rfc attributes
 

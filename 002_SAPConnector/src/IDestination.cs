@@ -3,7 +3,7 @@ namespace SAP.Connector
     /// <summary>
     /// Interface for an SAP destination.
     /// </summary>
-    public interface IDestination
+    public interface IDestination : System.ComponentModel.IComponent
     {
         /// <summary>
         /// Get the destination's connection string.

@@ -10,7 +10,7 @@ namespace  SAP.Connector.Rfc
 	internal class RfcAttributeUtil
 	{
 		//methods
-		static internal RfcFieldAttribute GetRfcFieldAttribute(c.SAPConnection conn, MemberInfo m)
+		static internal RfcFieldAttribute GetRfcFieldAttribute(SAPConnection conn, MemberInfo m)
 		{ 
 			// Searches for custom attribures.
 			RfcFieldAttribute ret = null; // set to null if no attribute specified for the given SystemRelease
@@ -91,7 +91,7 @@ namespace  SAP.Connector.Rfc
 		/// Follows the same release rules as GetRfcFieldAttribute, with one difference in the
 		/// second loop.
 		/// </summary>
-		static internal RfcParameterAttribute GetRfcParameterAttribute(c.SAPConnection conn, ParameterInfo p)
+		static internal RfcParameterAttribute GetRfcParameterAttribute(SAPConnection conn, ParameterInfo p)
 		{ 
 			// Searches for custom attribures.
 			RfcParameterAttribute ret = null;
@@ -164,7 +164,7 @@ namespace  SAP.Connector.Rfc
 		/// <summary>
 		/// Uses the same release rules as GetRfcFieldAttribute but leaves the lengths as they are.
 		/// </summary>
-		static internal RfcStructureAttribute GetRfcStructureAttribute(c.SAPConnection conn,Type t)
+		static internal RfcStructureAttribute GetRfcStructureAttribute(SAPConnection conn,Type t)
 		{
 			// Searches for custom attribures.
 			RfcStructureAttribute ret=null;	//default -- no attribute match is found
@@ -216,7 +216,7 @@ namespace  SAP.Connector.Rfc
 		/// Uses the same release rules as GetRfcStructureAttribute; the first empty-release entry
 		/// reached stops the search.
 		/// </summary>
-		static internal RfcMethodAttribute GetRfcMethodAttribute(c.SAPConnection conn, MemberInfo m)
+		static internal RfcMethodAttribute GetRfcMethodAttribute(SAPConnection conn, MemberInfo m)
 		{ 
 			// Searches for custom attribures.
 			RfcMethodAttribute ret = null;

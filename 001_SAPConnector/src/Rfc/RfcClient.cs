@@ -527,6 +527,92 @@ namespace SAP.Connector.Rfc
         }
 
         /// <summary>
+        /// Turns the proxy method's RFC parameters into the library's arrays. methodParamsIn holds
+        /// the method's by-value and ref arguments in order; the result holds one entry per ref or
+        /// out parameter, with map lined up to it. A transactional call (isTRfc) sends inputs only.
+        /// Each array ends with an empty entry.
+        /// </summary>
+        private object[] PrepareClientParameters(Type proxyType, MethodInfo m, bool isTRfc, object[] methodParamsIn,
+            out RFC_PARAMETER[] rfcParamsIn, out RFC_PARAMETER[] rfcParamsOut, out RFC_TABLE[] rfcTables, out ParameterMap[] map)
+        {
+            ArrayList parsIn = new ArrayList(), parsOut = new ArrayList(), tables = new ArrayList();
+            ArrayList maps = new ArrayList(), retVal = new ArrayList();
+            int netPosIn = 0;
+
+            foreach (ParameterInfo p in m.GetParameters())
+            {
+                bool isInput = !p.IsOut;
+                bool isOutput = p.ParameterType.IsByRef;
+                object value = (isInput && methodParamsIn != null && netPosIn < methodParamsIn.Length) ? methodParamsIn[netPosIn] : null;
+                RfcParameterAttribute pa = GetParameterRfcAttribute(conn, proxyType, m, p);
+                if (pa == null)
+                {
+                    // Arguments without an RFC attribute, such as the TID of a tRFC method, are
+                    // not among methodParamsIn.
+                    if (isOutput) { maps.Add(null); retVal.Add(null); }
+                    continue;
+                }
+
+                ParameterMap pm = RfcMarshal.MapParameter(conn, p, pa);
+                pm.netPosIn = isInput ? netPosIn++ : -1;
+                bool sendsIn = pa.Direction != RFCINOUT.OUT;
+                bool getsOut = pa.Direction != RFCINOUT.IN && !isTRfc;
+
+                if (pm.isTable)
+                {
+                    RFC_TABLE tab = RfcMarshal.NewRfcTable(pa.AbapName, pm);
+                    if (sendsIn)
+                        tab.ithandle = pm.t.IsArray ?
+                            RfcStructureUtil.GetITabFromArray(conn, value, pm.t, pm.structInfo) :
+                            RfcStructureUtil.GetITabFromList(conn, value, pm.t, pm.structInfo, 0);
+                    pm.rfcPosIn = pm.rfcPosOut = tables.Count;
+                    tables.Add(tab);
+                }
+                else
+                {
+                    if (sendsIn)
+                    {
+                        RFC_PARAMETER par = RfcMarshal.NewRfcParameter(pa.AbapName, pm);
+                        if (pm.structInfo != null)
+                        {
+                            byte[] buf = new byte[pm.len * 2 + 2];
+                            RfcStructureUtil.ToRfcStructure(value, buf, pm.t, conn.CodepageEncoding, conn.IsPartnerUnicodeSystem,
+                                RfcStructureUtil.GetTypeProperties(pm.t), pm.structInfo);
+                            Marshal.Copy(buf, 0, par.addr, pm.len);
+                        }
+                        else
+                        {
+                            par.addr = RfcMarshal.NetScalarParamToRfcScalarParam(value, pm.t, pa.AbapName, conn,
+                                (RFCTYPE)pm.rfctype, ref par.leng, pm.decimals, par.addr);
+                        }
+                        pm.rfcPosIn = parsIn.Count;
+                        parsIn.Add(par);
+                    }
+                    if (getsOut)
+                    {
+                        pm.rfcPosOut = parsOut.Count;
+                        parsOut.Add(RfcMarshal.NewRfcParameter(pa.AbapName, pm));
+                    }
+                }
+
+                if (isOutput)
+                {
+                    maps.Add(getsOut ? pm : null);
+                    retVal.Add(value);
+                }
+            }
+
+            parsIn.Add(new RFC_PARAMETER());
+            parsOut.Add(new RFC_PARAMETER());
+            tables.Add(new RFC_TABLE());
+            rfcParamsIn = (RFC_PARAMETER[])parsIn.ToArray(typeof(RFC_PARAMETER));
+            rfcParamsOut = (RFC_PARAMETER[])parsOut.ToArray(typeof(RFC_PARAMETER));
+            rfcTables = (RFC_TABLE[])tables.ToArray(typeof(RFC_TABLE));
+            map = (ParameterMap[])maps.ToArray(typeof(ParameterMap));
+            return retVal.ToArray();
+        }
+
+        /// <summary>
         /// Get Rfc Attributes of a method
         /// </summary>
         /// <param name="conn">SAP Connection instance</param>

@@ -453,6 +453,125 @@ namespace SAP.Connector.Rfc
 	
 		
 
+		/// <summary>
+		/// Converts a .NET scalar value into the RFC library's form at addr (allocated here when
+		/// addr is zero) and returns addr. STRING and XMLDATA go as a pointer to zero-terminated UTF-8
+		/// text, XSTRING as an RFC_XSTRING; leng becomes their byte count. Other types are written
+		/// in leng bytes in the connection's code page.
+		/// </summary>
+		internal static IntPtr NetScalarParamToRfcScalarParam(Object src, Type t, string rfcParamName, SAPConnection conn, RFCTYPE type, ref int leng, int decimals, IntPtr addr)
+		{
+			switch(type)
+			{
+				case RFCTYPE.STRING:
+				case RFCTYPE.XMLDATA:
+				{
+					string text = "";
+					if (type == RFCTYPE.STRING && src != null)
+						text = (string)src;
+					else if (src != null)
+					{
+						StringWriter writer = new StringWriter(CultureInfo.InvariantCulture);
+						GetXmlSerializer(rfcParamName, t).Serialize(writer, src);
+						text = writer.ToString();
+					}
+					byte[] bytes = Encoding.UTF8.GetBytes(text + "\0");
+					IntPtr content = Marshal.AllocHGlobal(bytes.Length);
+					Marshal.Copy(bytes, 0, content, bytes.Length);
+					if (addr == IntPtr.Zero) addr = AllocZeroed(IntPtr.Size);
+					Marshal.WriteIntPtr(addr, content);
+					leng = bytes.Length - 1;
+					return addr;
+				}
+				case RFCTYPE.XSTRING:
+				{
+					byte[] bytes = (src == null) ? new byte[0] : (byte[])src;
+					RFC_XSTRING xstr = new RFC_XSTRING();
+					xstr.length = bytes.Length;
+					xstr.content = Marshal.AllocHGlobal(Math.Max(bytes.Length, 1));
+					Marshal.Copy(bytes, 0, xstr.content, bytes.Length);
+					if (addr == IntPtr.Zero) addr = AllocZeroed(Marshal.SizeOf(typeof(RFC_XSTRING)));
+					Marshal.StructureToPtr(xstr, addr, false);
+					leng = bytes.Length;
+					return addr;
+				}
+				default:
+				{
+					byte[] buf = new byte[leng + 2];
+					NetFieldToRfcField(src, type, conn.CodepageEncoding, buf, 0, leng, conn.IsPartnerUnicodeSystem ? 2 : 1, decimals);
+					if (addr == IntPtr.Zero) addr = AllocZeroed(leng);
+					Marshal.Copy(buf, 0, addr, leng);
+					return addr;
+				}
+			}
+		}
+
+		internal static IntPtr AllocZeroed(int len)
+		{
+			IntPtr p = Marshal.AllocHGlobal(Math.Max(len, 1));
+			Marshal.Copy(new byte[Math.Max(len, 1)], 0, p, Math.Max(len, 1));
+			return p;
+		}
+
+		/// <summary>
+		/// Maps a method parameter to its RFC form: a table (RfcType TABLE) or a structure (a
+		/// SAPStructure) gets its row's or its own installed layout, a scalar the byte length of
+		/// its type, Length2 for a Unicode partner.
+		/// </summary>
+		internal static ParameterMap MapParameter(SAPConnection conn, ParameterInfo p, RfcParameterAttribute pa)
+		{
+			ParameterMap pm = new ParameterMap();
+			pm.t = p.ParameterType.IsByRef ? p.ParameterType.GetElementType() : p.ParameterType;
+			pm.direction = pa.Direction;
+			pm.decimals = pa.Decimals;
+			pm.isTable = pa.RfcType == RFCTYPE.TABLE;
+			if (pm.isTable || typeof(SAPStructure).IsAssignableFrom(pm.t))
+			{
+				pm.structInfo = RfcStructureUtil.GetRfcStructureInfo(conn, pm.isTable ? SAPTable.GetElementType(pm.t) : pm.t);
+				pm.rfctype = pm.structInfo.typeHandle;
+				pm.len = pm.structInfo.length;
+				return pm;
+			}
+			pm.rfctype = (int)pa.RfcType;
+			switch (pa.RfcType)
+			{
+				case RFCTYPE.CHAR: case RFCTYPE.NUM: case RFCTYPE.DATE: case RFCTYPE.TIME:
+					pm.len = conn.IsPartnerUnicodeSystem ? pa.Length2 : pa.Length; break;
+				case RFCTYPE.FLOAT: pm.len = 8; break;
+				case RFCTYPE.INT: pm.len = 4; break;
+				case RFCTYPE.INT2: pm.len = 2; break;
+				case RFCTYPE.INT1: pm.len = 1; break;
+				case RFCTYPE.STRING: case RFCTYPE.XMLDATA: pm.len = IntPtr.Size; break;
+				case RFCTYPE.XSTRING: pm.len = Marshal.SizeOf(typeof(RFC_XSTRING)); break;
+				default: pm.len = pa.Length; break;
+			}
+			return pm;
+		}
+
+		/// <summary>
+		/// A parameter entry for the RFC library with a zeroed buffer of the parameter's length.
+		/// </summary>
+		internal static RFC_PARAMETER NewRfcParameter(string name, ParameterMap pm)
+		{
+			RFC_PARAMETER par = new RFC_PARAMETER();
+			par.name = name;
+			par.nlen = name.Length;
+			par.type = pm.rfctype;
+			par.leng = pm.len;
+			par.addr = AllocZeroed(pm.len);
+			return par;
+		}
+
+		internal static RFC_TABLE NewRfcTable(string name, ParameterMap pm)
+		{
+			RFC_TABLE tab = new RFC_TABLE();
+			tab.name = name;
+			tab.nlen = name.Length;
+			tab.type = pm.rfctype;
+			tab.leng = pm.len;
+			return tab;
+		}
+
 		private static XslTransform processor = null;
 
 		private static XslTransform XslRfcXmlData

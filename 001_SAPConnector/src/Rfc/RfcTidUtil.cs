@@ -36,6 +36,35 @@ namespace  SAP.Connector.Rfc
 			return tidBytes;
 		}
 		/// <summary>
+		/// Convert a Guid to a transaction Id (first character 'N').
+		/// </summary>
+		/// <param name="guid">Guid to convert</param>
+		/// <returns>byte array representing transaction Id.</returns>
+		public byte[] GuidToTid(Guid guid)
+		{
+			byte[] tidBytes= new byte[TID_SIZE+1];
+			byte[] guidBytes= guid.ToByteArray();
+			fixed(byte* TID=&tidBytes[0], GUID=&guidBytes[0])
+			{
+				RfcApi.RfcGuidToTid((IntPtr)GUID, (IntPtr)TID);
+			}
+			return tidBytes;
+		}
+		/// <summary>
+		/// Convert a transaction Id made by GuidToTid back to its Guid.
+		/// </summary>
+		/// <param name="tid">A size 24 byte array transaction Id</param>
+		/// <returns>The Guid the transaction Id stands for</returns>
+		public Guid TidToGuid(byte[] tid)
+		{
+			byte[] guidBytes= new byte[16];
+			fixed(byte* TID=&tid[0], GUID=&guidBytes[0])
+			{
+				RfcApi.RfcTidToGuid((IntPtr)TID, (IntPtr)GUID);
+			}
+			return new Guid(guidBytes);
+		}
+		/// <summary>
 		/// Convert a transaction Id unmanaged pointer to a managed byte array
 		/// </summary>
 		/// <param name="pTID">A pointer to a transaction Id</param>
