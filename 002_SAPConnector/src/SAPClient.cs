@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.ComponentModel;
+using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Windows.Forms;
 using SAP.Connector.Design;
@@ -13,6 +14,7 @@ namespace SAP.Connector
     /// they go out as SOAP, over any other connection through the RFC library.
     /// </summary>
     [Designer(typeof(SAPClientDesigner))]
+    [WebServiceBinding(Name = "SAPClient", Namespace = "urn:sap-com:document:sap:rfc:functions")]
     public abstract class SAPClient : SoapHttpClientProtocol, IListSource
     {
         private Connection connection = null;
