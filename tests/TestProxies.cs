@@ -1,0 +1,134 @@
+using System;
+using SAP.Connector;
+using SAP.Connector.Rfc;
+
+namespace SAP.Connector.Tests
+{
+    /// <summary>
+    /// RFCTEST of the backend stand-in: one field of each scalar type, in both layouts.
+    /// </summary>
+    [RfcStructure(AbapName = "RFCTEST", Length = 88, Length2 = 144)]
+    public class RFCTEST : SAPStructure
+    {
+        [RfcField(AbapName = "RFCFLOAT", RfcType = RFCTYPE.FLOAT, Length = 8, Length2 = 8, Offset = 0, Offset2 = 0)]
+        public double RfcFloat { get; set; }
+        [RfcField(AbapName = "RFCCHAR4", RfcType = RFCTYPE.CHAR, Length = 4, Length2 = 8, Offset = 8, Offset2 = 8)]
+        public string RfcChar4 { get; set; }
+        [RfcField(AbapName = "RFCINT4", RfcType = RFCTYPE.INT, Length = 4, Length2 = 4, Offset = 12, Offset2 = 16)]
+        public int RfcInt4 { get; set; }
+        [RfcField(AbapName = "RFCINT2", RfcType = RFCTYPE.INT2, Length = 2, Length2 = 2, Offset = 16, Offset2 = 20)]
+        public short RfcInt2 { get; set; }
+        [RfcField(AbapName = "RFCINT1", RfcType = RFCTYPE.INT1, Length = 1, Length2 = 1, Offset = 18, Offset2 = 22)]
+        public byte RfcInt1 { get; set; }
+        [RfcField(AbapName = "RFCNUM", RfcType = RFCTYPE.NUM, Length = 10, Length2 = 20, Offset = 19, Offset2 = 24)]
+        public string RfcNum { get; set; }
+        [RfcField(AbapName = "RFCDATE", RfcType = RFCTYPE.DATE, Length = 8, Length2 = 16, Offset = 29, Offset2 = 44)]
+        public string RfcDate { get; set; }
+        [RfcField(AbapName = "RFCTIME", RfcType = RFCTYPE.TIME, Length = 6, Length2 = 12, Offset = 37, Offset2 = 60)]
+        public string RfcTime { get; set; }
+        [RfcField(AbapName = "RFCBCD", RfcType = RFCTYPE.BCD, Length = 8, Length2 = 8, Decimals = 2, Offset = 43, Offset2 = 72)]
+        public decimal RfcBcd { get; set; }
+        [RfcField(AbapName = "RFCBYTE", RfcType = RFCTYPE.BYTE, Length = 4, Length2 = 4, Offset = 51, Offset2 = 80)]
+        public byte[] RfcByte { get; set; }
+        [RfcField(AbapName = "RFCCHAR30", RfcType = RFCTYPE.CHAR, Length = 30, Length2 = 60, Offset = 55, Offset2 = 84)]
+        public string RfcChar30 { get; set; }
+    }
+
+    public class RFCTESTTable : SAPTable
+    {
+        public override Type GetElementType() { return typeof(RFCTEST); }
+        public override object CreateNewRow() { return new RFCTEST(); }
+        public RFCTEST this[int index] { get { return (RFCTEST)List[index]; } }
+        public int Add(RFCTEST row) { return List.Add(row); }
+    }
+
+    /// <summary>
+    /// A proxy of the backend stand-in's function modules, written as RfcClient reads proxies.
+    /// </summary>
+    public class TestProxy : SAPClient
+    {
+        public TestProxy() { }
+        public TestProxy(string connectionString) : base(connectionString) { }
+
+        [RfcMethod(AbapName = "STFC_CONNECTION")]
+        public void StfcConnection(
+            [RfcParameter(AbapName = "REQUTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.IN, Length = 255, Length2 = 510)] string requtext,
+            [RfcParameter(AbapName = "ECHOTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 255, Length2 = 510)] out string echotext,
+            [RfcParameter(AbapName = "RESPTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 255, Length2 = 510)] out string resptext)
+        {
+            object[] results = SAPInvoke("StfcConnection", new object[] { requtext });
+            echotext = (string)results[0];
+            resptext = (string)results[1];
+        }
+
+        [RfcMethod(AbapName = "STFC_STRUCTURE")]
+        public void StfcStructure(
+            [RfcParameter(AbapName = "IMPORTSTRUCT", RfcType = RFCTYPE.STRUCTURE, Direction = RFCINOUT.IN)] RFCTEST importstruct,
+            [RfcParameter(AbapName = "ECHOSTRUCT", RfcType = RFCTYPE.STRUCTURE, Direction = RFCINOUT.OUT)] out RFCTEST echostruct,
+            [RfcParameter(AbapName = "RESPTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 255, Length2 = 510)] out string resptext,
+            [RfcParameter(AbapName = "RFCTABLE", RfcType = RFCTYPE.TABLE, Direction = RFCINOUT.INOUT)] ref RFCTESTTable rfctable)
+        {
+            object[] results = SAPInvoke("StfcStructure", new object[] { importstruct, rfctable });
+            echostruct = (RFCTEST)results[0];
+            resptext = (string)results[1];
+            rfctable = (RFCTESTTable)results[2];
+        }
+
+        [RfcMethod(AbapName = "STFC_STRUCTURE")]
+        public void StfcStructureTableIn(
+            [RfcParameter(AbapName = "IMPORTSTRUCT", RfcType = RFCTYPE.STRUCTURE, Direction = RFCINOUT.IN)] RFCTEST importstruct,
+            [RfcParameter(AbapName = "RESPTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 255, Length2 = 510)] out string resptext,
+            [RfcParameter(AbapName = "RFCTABLE", RfcType = RFCTYPE.TABLE, Direction = RFCINOUT.IN)] RFCTESTTable rfctable)
+        {
+            object[] results = SAPInvoke("StfcStructureTableIn", new object[] { importstruct, rfctable });
+            resptext = (string)results[0];
+        }
+
+        [RfcMethod(AbapName = "STFC_STRUCTURE")]
+        public void StfcStructureTableOut(
+            [RfcParameter(AbapName = "IMPORTSTRUCT", RfcType = RFCTYPE.STRUCTURE, Direction = RFCINOUT.IN)] RFCTEST importstruct,
+            [RfcParameter(AbapName = "RFCTABLE", RfcType = RFCTYPE.TABLE, Direction = RFCINOUT.OUT)] out RFCTESTTable rfctable)
+        {
+            object[] results = SAPInvoke("StfcStructureTableOut", new object[] { importstruct });
+            rfctable = (RFCTESTTable)results[0];
+        }
+
+        [RfcMethod(AbapName = "STFC_STRING")]
+        public void StfcString(
+            [RfcParameter(AbapName = "ISTRING", RfcType = RFCTYPE.STRING, Direction = RFCINOUT.IN)] string istring,
+            [RfcParameter(AbapName = "IXSTRING", RfcType = RFCTYPE.XSTRING, Direction = RFCINOUT.IN)] byte[] ixstring,
+            [RfcParameter(AbapName = "ESTRING", RfcType = RFCTYPE.STRING, Direction = RFCINOUT.OUT)] out string estring,
+            [RfcParameter(AbapName = "EXSTRING", RfcType = RFCTYPE.XSTRING, Direction = RFCINOUT.OUT)] out byte[] exstring)
+        {
+            object[] results = SAPInvoke("StfcString", new object[] { istring, ixstring });
+            estring = (string)results[0];
+            exstring = (byte[])results[1];
+        }
+
+        [RfcMethod(AbapName = "RFC_RAISE_ERROR")]
+        public void RfcRaiseError(
+            [RfcParameter(AbapName = "MESSAGETYPE", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.IN, Length = 1, Length2 = 2)] string messagetype,
+            [RfcParameter(AbapName = "STATUS", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 1, Length2 = 2)] out string status)
+        {
+            object[] results = SAPInvoke("RfcRaiseError", new object[] { messagetype });
+            status = (string)results[0];
+        }
+
+        [RfcMethod(AbapName = "BAPI_COMPANY_GETDETAIL")]
+        public void BapiCompanyGetdetail(
+            [RfcParameter(AbapName = "COMPANYID", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.IN, Length = 6, Length2 = 12)] string companyid,
+            [RfcParameter(AbapName = "COMPANY_NAME", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 30, Length2 = 60)] out string companyName,
+            [RfcParameter(AbapName = "RETURN", RfcType = RFCTYPE.STRUCTURE, Direction = RFCINOUT.OUT)] out BAPIRETURN ret)
+        {
+            object[] results = SAPInvoke("BapiCompanyGetdetail", new object[] { companyid });
+            companyName = (string)results[0];
+            ret = (BAPIRETURN)results[1];
+        }
+
+        [RfcMethod(AbapName = "Z_NOT_THERE")]
+        public void NotThere()
+        {
+            SAPInvoke("NotThere", new object[0]);
+        }
+    }
+}
