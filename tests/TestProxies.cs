@@ -125,6 +125,56 @@ namespace SAP.Connector.Tests
             ret = (BAPIRETURN)results[1];
         }
 
+        public IAsyncResult BeginStfcStructure(RFCTEST importstruct, RFCTESTTable rfctable, AsyncCallback callback, object state)
+        {
+            return BeginSAPInvoke("StfcStructure", new object[] { importstruct, rfctable }, callback, state);
+        }
+
+        public void EndStfcStructure(IAsyncResult result, out RFCTEST echostruct, out string resptext, out RFCTESTTable rfctable)
+        {
+            object[] results = EndSAPInvoke(result);
+            echostruct = (RFCTEST)results[0];
+            resptext = (string)results[1];
+            rfctable = (RFCTESTTable)results[2];
+        }
+
+        public IAsyncResult BeginRfcRaiseError(string messagetype, AsyncCallback callback, object state)
+        {
+            return BeginSAPInvoke("RfcRaiseError", new object[] { messagetype }, callback, state);
+        }
+
+        public string EndRfcRaiseError(IAsyncResult result)
+        {
+            return (string)EndSAPInvoke(result)[0];
+        }
+
+        [RfcMethod(AbapName = "STFC_CALLBACK")]
+        public void StfcCallback(
+            [RfcParameter(AbapName = "REQUTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.IN, Length = 255, Length2 = 510)] string requtext,
+            [RfcParameter(AbapName = "ECHOTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 255, Length2 = 510)] out string echotext,
+            [RfcParameter(AbapName = "RESPTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 255, Length2 = 510)] out string resptext)
+        {
+            object[] results = SAPInvoke("StfcCallback", new object[] { requtext });
+            echotext = (string)results[0];
+            resptext = (string)results[1];
+        }
+
+        [RfcMethod(AbapName = "Z_QUEUE_APPEND")]
+        public void QueueAppend(
+            [RfcParameter(AbapName = "TEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.IN, Length = 40, Length2 = 80)] string text,
+            RfcQueueItem item)
+        {
+            qRfcInvoke("QueueAppend", new object[] { text }, item);
+        }
+
+        [RfcMethod(AbapName = "Z_QUEUE_READ")]
+        public void QueueRead(
+            [RfcParameter(AbapName = "QNAME", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.IN, Length = 24, Length2 = 48)] string qname,
+            [RfcParameter(AbapName = "LOG", RfcType = RFCTYPE.STRING, Direction = RFCINOUT.OUT)] out string log)
+        {
+            log = (string)SAPInvoke("QueueRead", new object[] { qname })[0];
+        }
+
         [RfcMethod(AbapName = "Z_NOT_THERE")]
         public void NotThere()
         {

@@ -22,6 +22,7 @@ namespace Backend
         public string User, Client, Lang;
         public int No;
         public string Tid;              // the TID of the tRFC/qRFC being run, else null
+        public string Queue;            // the queue of the qRFC being run, else null
 
         /// <summary>Calls a function back on the caller while a call of the caller runs.</summary>
         public Rec CallBack(string function, Rec input)
@@ -221,23 +222,48 @@ namespace Backend
         }
     }
 
-    /// <summary>tRFC/qRFC: each TID runs once; a confirmed TID is forgotten.</summary>
+    /// <summary>
+    /// tRFC/qRFC: each TID runs once; a confirmed TID is forgotten. A qRFC call runs in the order
+    /// of its queue's counter (1, 2, ...): a call that comes before its predecessors waits in the
+    /// queue and runs when they have run.
+    /// </summary>
     static class Transactions
     {
+        class Luw { public string Tid, Fn; public Rec Input; }
         static readonly Dictionary<string, string> done = new Dictionary<string, string>();
+        static readonly Dictionary<string, int> next = new Dictionary<string, int>();
+        static readonly Dictionary<string, SortedList<int, Luw>> waiting = new Dictionary<string, SortedList<int, Luw>>();
         static readonly object runLock = new object();
 
         public static void Run(Session ss, string tid, string queue, int qcount, string fn, Rec input)
         {
-            lock (runLock)          // one at a time, so calls run in the order they arrive (queue order)
+            lock (runLock)          // one at a time, so calls run in the order they arrive
             {
                 lock (done) if (done.ContainsKey(tid)) { Program.Log("tRFC {0} {1}: executed before, skipped", tid, fn); return; }
-                ss.Tid = tid;
-                try { Functions.Run(ss, fn, input); }
-                finally { ss.Tid = null; }
-                lock (done) done[tid] = fn;
-                Program.Log(queue == null ? "tRFC {0} {1}: executed" : "qRFC {0} {1}: executed in queue {2} ({3})", tid, fn, queue, qcount);
+                if (queue == null) { Execute(ss, tid, null, fn, input); return; }
+
+                SortedList<int, Luw> q;
+                if (!waiting.TryGetValue(queue, out q)) { waiting[queue] = q = new SortedList<int, Luw>(); next[queue] = 1; }
+                q[qcount] = new Luw { Tid = tid, Fn = fn, Input = input };
+                Program.Log("qRFC {0} {1}: queued in {2} ({3})", tid, fn, queue, qcount);
+                while (q.Count > 0 && q.Keys[0] <= next[queue])
+                {
+                    Luw luw = q.Values[0];
+                    q.RemoveAt(0);
+                    next[queue] = next[queue] + 1;
+                    Execute(ss, luw.Tid, queue, luw.Fn, luw.Input);
+                }
             }
+        }
+
+        static void Execute(Session ss, string tid, string queue, string fn, Rec input)
+        {
+            ss.Tid = tid;
+            ss.Queue = queue;
+            try { Functions.Run(ss, fn, input); }
+            finally { ss.Tid = null; ss.Queue = null; }
+            lock (done) done[tid] = fn;
+            Program.Log("tRFC {0} {1}: executed", tid, fn);
         }
 
         public static void Confirm(string tid)

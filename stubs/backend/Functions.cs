@@ -4,6 +4,7 @@
 // To add a function, add an entry to the table below.
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace Backend
 {
@@ -75,7 +76,39 @@ namespace Backend
                     o["ECHOTEXT"] = V.Char(r.Str("ECHOTEXT"));
                     o["RESPTEXT"] = V.Char(r.Str("RESPTEXT"));
                 } },
+
+            // IDocs by tRFC: each TID's IDoc goes to --out as <TID>.idoc, control lines first
+            { "IDOC_INBOUND_ASYNCHRONOUS", (s, i, o) => WriteIDoc(s, i.Table("IDOC_CONTROL_REC_40"), i.Table("IDOC_DATA_REC_40")) },
+            { "INBOUND_IDOC_PROCESS", (s, i, o) => WriteIDoc(s, i.Table("IDOC_CONTROL"), i.Table("IDOC_DATA")) },
+
+            // qRFC: appends TEXT to the log of the queue the call runs in; Z_QUEUE_READ returns it
+            { "Z_QUEUE_APPEND", (s, i, o) =>
+                {
+                    if (s.Queue == null) throw Fail.Abap("NO_QUEUE", "Z_QUEUE_APPEND runs in a qRFC queue only");
+                    lock (queueLogs)
+                    {
+                        if (!queueLogs.ContainsKey(s.Queue)) queueLogs[s.Queue] = new List<string>();
+                        queueLogs[s.Queue].Add(i.Str("TEXT"));
+                    }
+                } },
+            { "Z_QUEUE_READ", (s, i, o) =>
+                {
+                    List<string> log;
+                    lock (queueLogs) queueLogs.TryGetValue(i.Str("QNAME"), out log);
+                    o["LOG"] = new V(V.STRING, log == null ? "" : string.Join(",", log));
+                } },
         };
+
+        static readonly Dictionary<string, List<string>> queueLogs = new Dictionary<string, List<string>>();
+
+        static void WriteIDoc(Session s, List<V> control, List<V> data)
+        {
+            if (Program.OutDir == null) throw Fail.Abap("NO_OUT_DIR", "the backend runs without --out");
+            List<string> lines = new List<string>();
+            foreach (V row in control) lines.Add(row.AsRec.Str("BLOCK"));
+            foreach (V row in data) lines.Add(row.AsRec.Str("BLOCK"));
+            File.WriteAllLines(Path.Combine(Program.OutDir, (s.Tid ?? "sync") + ".idoc"), lines.ToArray());
+        }
 
         public static Rec Run(Session s, string name, Rec input)
         {
