@@ -15,13 +15,20 @@ namespace SAP.Connector.Tests
         public const string User = "DEMO", Password = "secret";
         public readonly string SystemNumber;
         public readonly string OutDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-        private readonly Process process;
+        private readonly string options;
+        private Process process;
 
         public BackendFixture() : this("") { }
 
         protected BackendFixture(string options)
         {
             SystemNumber = FreeSystemNumber();
+            this.options = options;
+            Start();
+        }
+
+        private void Start()
+        {
             string exe = FindUp(Path.Combine("stubs", "backend", "bin", "Backend.exe"));
             ProcessStartInfo info = new ProcessStartInfo("mono",
                 string.Format("\"{0}\" --sysnr {1} --user {2}:{3} --out \"{4}\" {5}", exe, SystemNumber, User, Password, OutDir, options));
@@ -34,6 +41,20 @@ namespace SAP.Connector.Tests
             }
             if (line == null)
                 throw new InvalidOperationException("The backend did not start.");
+        }
+
+        /// <summary>
+        /// Stops the backend, dropping every connection and registration, and starts it again.
+        /// </summary>
+        public void Restart()
+        {
+            Dispose();
+            Start();
+        }
+
+        public string GatewayConnectionString(string programId)
+        {
+            return "TPNAME=" + programId + " GWHOST=localhost GWSERV=sapgw" + SystemNumber;
         }
 
         public string ConnectionString

@@ -167,6 +167,21 @@ namespace SAP.Connector.Tests
             qRfcInvoke("QueueAppend", new object[] { text }, item);
         }
 
+        [RfcMethod(AbapName = "Z_QUEUE_APPEND")]
+        public void TRfcAppend(
+            [RfcParameter(AbapName = "TEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.IN, Length = 40, Length2 = 80)] string text,
+            RfcTID tid)
+        {
+            tRfcInvoke("TRfcAppend", new object[] { text }, tid);
+        }
+
+        [RfcMethod(AbapName = "RFC_START_PROGRAM")]
+        public void StartProgram(
+            [RfcParameter(AbapName = "COMMAND", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.IN, Length = 255, Length2 = 510)] string command)
+        {
+            SAPInvoke("StartProgram", new object[] { command });
+        }
+
         [RfcMethod(AbapName = "Z_QUEUE_READ")]
         public void QueueRead(
             [RfcParameter(AbapName = "QNAME", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.IN, Length = 24, Length2 = 48)] string qname,

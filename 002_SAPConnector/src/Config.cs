@@ -320,14 +320,12 @@ static public Config Instance
                         {
                             initializing = true;
 
-                            // A section found here is returned directly and never stored in
-                            // instance, so each read asks the configuration system again.
+                            // The section is kept once read: under Mono the first web service
+                            // proxy replaces the configuration system with the web's, which no
+                            // longer finds the application's sections. With no section present,
+                            // defaults are created once and cached.
                             Config config = (Config)System.Configuration.ConfigurationSettings.GetConfig("SAP/Connector");
-                            if (config != null)
-                                return config;
-
-                            // With no section present, defaults are created once and cached.
-                            instance = new Config();
+                            instance = (config != null) ? config : new Config();
                         }
                         finally
                         {

@@ -21,6 +21,15 @@ namespace SAP.Connector
         private SAPServerBase callbackServer = null;
         private IRfcClient rfcClient = null;
 
+        /// <summary>
+        /// Reads the SAP/Connector section before the first proxy is made: under Mono the web
+        /// services base replaces the configuration system with one that no longer finds it.
+        /// </summary>
+        static SAPClient()
+        {
+            Config config = Config.Instance;
+        }
+
         protected SAPClient()
         {
         }

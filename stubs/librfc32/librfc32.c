@@ -27,6 +27,7 @@
 #include <time.h>
 #include <fcntl.h>
 #include <poll.h>
+#include <sys/wait.h>
 #include <netdb.h>
 #include <sys/socket.h>
 #include <sys/mman.h>
@@ -1443,6 +1444,50 @@ static int reply_ok(conn_t *c)
     return send_msg(c, &b);
 }
 
+/* is prog (the first word of a command) in the list RfcAllowStartProgram got ("a;b;\"c d\"")? */
+static int start_allowed(const char *prog)
+{
+    int ok = 0;
+    LOCK();
+    for (const char *s = allowed_programs; s && *s && !ok; ) {
+        int q = *s == '"';
+        const char *e = q ? strchr(s + 1, '"') : strchr(s, ';');
+        if (!e) e = s + strlen(s);
+        ok = (size_t)(e - s - q) == strlen(prog) && !strncmp(s + q, prog, e - s - q);
+        s = *e == '"' ? e + 1 : e;
+        if (*s == ';') s++;
+    }
+    UNLOCK();
+    return ok;
+}
+
+/* RFC_START_PROGRAM (import COMMAND): the partner starts a program here, if it is allowed, and the
+   call returns when the program has ended */
+static int start_program(conn_t *c)
+{
+    buf_t t = { 0 }, b;
+    val_t v;
+    char *argv[16];
+    int n = 0;
+    if (find_field(c->in_fields, c->in_end, "COMMAND", 7, &v)) val_text(&v, &t);
+    else b_put(&t, "", 1);
+    for (char *w = strtok((char *)t.p, " "); w && n < 15; w = strtok(NULL, " ")) argv[n++] = w;
+    argv[n] = NULL;
+    if (!n || !start_allowed(argv[0])) {
+        put_error(&b, E_ABAP, "PROGRAM_NOT_ALLOWED", "the program may not be started here");
+    } else {
+        pid_t pid = fork();
+        if (pid == 0) { execvp(argv[0], argv); _exit(127); }
+        int st = 0, w = -1;
+        if (pid > 0) do w = waitpid(pid, &st, 0); while (w < 0 && errno == EINTR);
+        /* the runtime that loaded us may reap children itself (ECHILD): the program did run */
+        if (pid > 0 && ((w < 0 && errno == ECHILD) || (w == pid && WIFEXITED(st) && WEXITSTATUS(st) == 0))) { msg_begin(&b, 'R'); b_u32(&b, 0); }
+        else put_error(&b, E_ABAP, "PROGRAM_FAILED", "the program failed");
+    }
+    free(t.p);
+    return send_msg(c, &b);
+}
+
 /* serves one request: a call, a transactional call (check, call, commit or rollback), a confirm */
 EXPORT int RfcDispatch(int h)
 {
@@ -1459,6 +1504,7 @@ EXPORT int RfcDispatch(int h)
         if (on_confirm) on_confirm(c->in_tid, h);
         return reply_ok(c);
     case 'C': case 'T': case 'q': {
+        if (c->in_kind == 'C' && !strcmp(c->in_name, "RFC_START_PROGRAM")) return start_program(c);
         int trans = c->in_kind != 'C', chk = 0;
         RFC_ONCALL fn = find_func(c->in_name);
         if (trans && on_check) chk = on_check(c->in_tid, h);
