@@ -14,6 +14,7 @@ namespace SAP.Connector.Tests
     {
         public const string User = "DEMO", Password = "secret";
         public readonly string SystemNumber;
+        public readonly int HttpPort = FreePort();
         public readonly string OutDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         private readonly string options;
         private Process process;
@@ -31,7 +32,7 @@ namespace SAP.Connector.Tests
         {
             string exe = FindUp(Path.Combine("stubs", "backend", "bin", "Backend.exe"));
             ProcessStartInfo info = new ProcessStartInfo("mono",
-                string.Format("\"{0}\" --sysnr {1} --user {2}:{3} --out \"{4}\" {5}", exe, SystemNumber, User, Password, OutDir, options));
+                string.Format("\"{0}\" --sysnr {1} --user {2}:{3} --out \"{4}\" --http {5} {6}", exe, SystemNumber, User, Password, OutDir, HttpPort, options));
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
             process = Process.Start(info);
@@ -77,6 +78,20 @@ namespace SAP.Connector.Tests
                 {
                 }
             }
+        }
+
+        static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        public string SoapUrl(string credentials)
+        {
+            return "http://localhost:" + HttpPort + "/sap/bc/soap/rfc?sap-client=000&" + credentials;
         }
 
         public static string FindUp(string relative)

@@ -1,6 +1,9 @@
 using System;
 using SAP.Connector;
 using SAP.Connector.Rfc;
+using System.Web.Services.Protocols;
+using System.Xml.Schema;
+using System.Xml.Serialization;
 
 namespace SAP.Connector.Tests
 {
@@ -10,26 +13,37 @@ namespace SAP.Connector.Tests
     [RfcStructure(AbapName = "RFCTEST", Length = 88, Length2 = 144)]
     public class RFCTEST : SAPStructure
     {
+        [XmlElement("RFCFLOAT", Form = XmlSchemaForm.Unqualified)]
         [RfcField(AbapName = "RFCFLOAT", RfcType = RFCTYPE.FLOAT, Length = 8, Length2 = 8, Offset = 0, Offset2 = 0)]
         public double RfcFloat { get; set; }
+        [XmlElement("RFCCHAR4", Form = XmlSchemaForm.Unqualified)]
         [RfcField(AbapName = "RFCCHAR4", RfcType = RFCTYPE.CHAR, Length = 4, Length2 = 8, Offset = 8, Offset2 = 8)]
         public string RfcChar4 { get; set; }
+        [XmlElement("RFCINT4", Form = XmlSchemaForm.Unqualified)]
         [RfcField(AbapName = "RFCINT4", RfcType = RFCTYPE.INT, Length = 4, Length2 = 4, Offset = 12, Offset2 = 16)]
         public int RfcInt4 { get; set; }
+        [XmlElement("RFCINT2", Form = XmlSchemaForm.Unqualified)]
         [RfcField(AbapName = "RFCINT2", RfcType = RFCTYPE.INT2, Length = 2, Length2 = 2, Offset = 16, Offset2 = 20)]
         public short RfcInt2 { get; set; }
+        [XmlElement("RFCINT1", Form = XmlSchemaForm.Unqualified)]
         [RfcField(AbapName = "RFCINT1", RfcType = RFCTYPE.INT1, Length = 1, Length2 = 1, Offset = 18, Offset2 = 22)]
         public byte RfcInt1 { get; set; }
+        [XmlElement("RFCNUM", Form = XmlSchemaForm.Unqualified)]
         [RfcField(AbapName = "RFCNUM", RfcType = RFCTYPE.NUM, Length = 10, Length2 = 20, Offset = 19, Offset2 = 24)]
         public string RfcNum { get; set; }
+        [XmlElement("RFCDATE", Form = XmlSchemaForm.Unqualified)]
         [RfcField(AbapName = "RFCDATE", RfcType = RFCTYPE.DATE, Length = 8, Length2 = 16, Offset = 29, Offset2 = 44)]
         public string RfcDate { get; set; }
+        [XmlElement("RFCTIME", Form = XmlSchemaForm.Unqualified)]
         [RfcField(AbapName = "RFCTIME", RfcType = RFCTYPE.TIME, Length = 6, Length2 = 12, Offset = 37, Offset2 = 60)]
         public string RfcTime { get; set; }
+        [XmlElement("RFCBCD", Form = XmlSchemaForm.Unqualified)]
         [RfcField(AbapName = "RFCBCD", RfcType = RFCTYPE.BCD, Length = 8, Length2 = 8, Decimals = 2, Offset = 43, Offset2 = 72)]
         public decimal RfcBcd { get; set; }
+        [XmlElement("RFCBYTE", Form = XmlSchemaForm.Unqualified)]
         [RfcField(AbapName = "RFCBYTE", RfcType = RFCTYPE.BYTE, Length = 4, Length2 = 4, Offset = 51, Offset2 = 80)]
         public byte[] RfcByte { get; set; }
+        [XmlElement("RFCCHAR30", Form = XmlSchemaForm.Unqualified)]
         [RfcField(AbapName = "RFCCHAR30", RfcType = RFCTYPE.CHAR, Length = 30, Length2 = 60, Offset = 55, Offset2 = 84)]
         public string RfcChar30 { get; set; }
     }
@@ -47,14 +61,17 @@ namespace SAP.Connector.Tests
     /// </summary>
     public class TestProxy : SAPClient
     {
+        const string Ns = "urn:sap-com:document:sap:rfc:functions";
+
         public TestProxy() { }
         public TestProxy(string connectionString) : base(connectionString) { }
 
         [RfcMethod(AbapName = "STFC_CONNECTION")]
+        [SoapDocumentMethod("urn:sap-com:document:sap:rfc:functions:STFC_CONNECTION", RequestNamespace = Ns, RequestElementName = "STFC_CONNECTION", ResponseNamespace = Ns, ResponseElementName = "STFC_CONNECTION.Response")]
         public void StfcConnection(
-            [RfcParameter(AbapName = "REQUTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.IN, Length = 255, Length2 = 510)] string requtext,
-            [RfcParameter(AbapName = "ECHOTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 255, Length2 = 510)] out string echotext,
-            [RfcParameter(AbapName = "RESPTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 255, Length2 = 510)] out string resptext)
+            [XmlElement("REQUTEXT", Form = XmlSchemaForm.Unqualified)] [RfcParameter(AbapName = "REQUTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.IN, Length = 255, Length2 = 510)] string requtext,
+            [XmlElement("ECHOTEXT", Form = XmlSchemaForm.Unqualified)] [RfcParameter(AbapName = "ECHOTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 255, Length2 = 510)] out string echotext,
+            [XmlElement("RESPTEXT", Form = XmlSchemaForm.Unqualified)] [RfcParameter(AbapName = "RESPTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 255, Length2 = 510)] out string resptext)
         {
             object[] results = SAPInvoke("StfcConnection", new object[] { requtext });
             echotext = (string)results[0];
@@ -62,10 +79,12 @@ namespace SAP.Connector.Tests
         }
 
         [RfcMethod(AbapName = "STFC_STRUCTURE")]
+        [SoapDocumentMethod("urn:sap-com:document:sap:rfc:functions:STFC_STRUCTURE", RequestNamespace = Ns, RequestElementName = "STFC_STRUCTURE", ResponseNamespace = Ns, ResponseElementName = "STFC_STRUCTURE.Response")]
         public void StfcStructure(
-            [RfcParameter(AbapName = "IMPORTSTRUCT", RfcType = RFCTYPE.STRUCTURE, Direction = RFCINOUT.IN)] RFCTEST importstruct,
-            [RfcParameter(AbapName = "ECHOSTRUCT", RfcType = RFCTYPE.STRUCTURE, Direction = RFCINOUT.OUT)] out RFCTEST echostruct,
-            [RfcParameter(AbapName = "RESPTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 255, Length2 = 510)] out string resptext,
+            [XmlElement("IMPORTSTRUCT", Form = XmlSchemaForm.Unqualified)] [RfcParameter(AbapName = "IMPORTSTRUCT", RfcType = RFCTYPE.STRUCTURE, Direction = RFCINOUT.IN)] RFCTEST importstruct,
+            [XmlElement("ECHOSTRUCT", Form = XmlSchemaForm.Unqualified)] [RfcParameter(AbapName = "ECHOSTRUCT", RfcType = RFCTYPE.STRUCTURE, Direction = RFCINOUT.OUT)] out RFCTEST echostruct,
+            [XmlElement("RESPTEXT", Form = XmlSchemaForm.Unqualified)] [RfcParameter(AbapName = "RESPTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 255, Length2 = 510)] out string resptext,
+            [XmlArray("RFCTABLE", Form = XmlSchemaForm.Unqualified), XmlArrayItem("item", Form = XmlSchemaForm.Unqualified)]
             [RfcParameter(AbapName = "RFCTABLE", RfcType = RFCTYPE.TABLE, Direction = RFCINOUT.INOUT)] ref RFCTESTTable rfctable)
         {
             object[] results = SAPInvoke("StfcStructure", new object[] { importstruct, rfctable });
@@ -76,8 +95,8 @@ namespace SAP.Connector.Tests
 
         [RfcMethod(AbapName = "STFC_STRUCTURE")]
         public void StfcStructureTableIn(
-            [RfcParameter(AbapName = "IMPORTSTRUCT", RfcType = RFCTYPE.STRUCTURE, Direction = RFCINOUT.IN)] RFCTEST importstruct,
-            [RfcParameter(AbapName = "RESPTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 255, Length2 = 510)] out string resptext,
+            [XmlElement("IMPORTSTRUCT", Form = XmlSchemaForm.Unqualified)] [RfcParameter(AbapName = "IMPORTSTRUCT", RfcType = RFCTYPE.STRUCTURE, Direction = RFCINOUT.IN)] RFCTEST importstruct,
+            [XmlElement("RESPTEXT", Form = XmlSchemaForm.Unqualified)] [RfcParameter(AbapName = "RESPTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 255, Length2 = 510)] out string resptext,
             [RfcParameter(AbapName = "RFCTABLE", RfcType = RFCTYPE.TABLE, Direction = RFCINOUT.IN)] RFCTESTTable rfctable)
         {
             object[] results = SAPInvoke("StfcStructureTableIn", new object[] { importstruct, rfctable });
@@ -86,7 +105,7 @@ namespace SAP.Connector.Tests
 
         [RfcMethod(AbapName = "STFC_STRUCTURE")]
         public void StfcStructureTableOut(
-            [RfcParameter(AbapName = "IMPORTSTRUCT", RfcType = RFCTYPE.STRUCTURE, Direction = RFCINOUT.IN)] RFCTEST importstruct,
+            [XmlElement("IMPORTSTRUCT", Form = XmlSchemaForm.Unqualified)] [RfcParameter(AbapName = "IMPORTSTRUCT", RfcType = RFCTYPE.STRUCTURE, Direction = RFCINOUT.IN)] RFCTEST importstruct,
             [RfcParameter(AbapName = "RFCTABLE", RfcType = RFCTYPE.TABLE, Direction = RFCINOUT.OUT)] out RFCTESTTable rfctable)
         {
             object[] results = SAPInvoke("StfcStructureTableOut", new object[] { importstruct });
@@ -106,9 +125,10 @@ namespace SAP.Connector.Tests
         }
 
         [RfcMethod(AbapName = "RFC_RAISE_ERROR")]
+        [SoapDocumentMethod("urn:sap-com:document:sap:rfc:functions:RFC_RAISE_ERROR", RequestNamespace = Ns, RequestElementName = "RFC_RAISE_ERROR", ResponseNamespace = Ns, ResponseElementName = "RFC_RAISE_ERROR.Response")]
         public void RfcRaiseError(
-            [RfcParameter(AbapName = "MESSAGETYPE", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.IN, Length = 1, Length2 = 2)] string messagetype,
-            [RfcParameter(AbapName = "STATUS", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 1, Length2 = 2)] out string status)
+            [XmlElement("MESSAGETYPE", Form = XmlSchemaForm.Unqualified)] [RfcParameter(AbapName = "MESSAGETYPE", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.IN, Length = 1, Length2 = 2)] string messagetype,
+            [XmlElement("STATUS", Form = XmlSchemaForm.Unqualified)] [RfcParameter(AbapName = "STATUS", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 1, Length2 = 2)] out string status)
         {
             object[] results = SAPInvoke("RfcRaiseError", new object[] { messagetype });
             status = (string)results[0];
@@ -150,9 +170,9 @@ namespace SAP.Connector.Tests
 
         [RfcMethod(AbapName = "STFC_CALLBACK")]
         public void StfcCallback(
-            [RfcParameter(AbapName = "REQUTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.IN, Length = 255, Length2 = 510)] string requtext,
-            [RfcParameter(AbapName = "ECHOTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 255, Length2 = 510)] out string echotext,
-            [RfcParameter(AbapName = "RESPTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 255, Length2 = 510)] out string resptext)
+            [XmlElement("REQUTEXT", Form = XmlSchemaForm.Unqualified)] [RfcParameter(AbapName = "REQUTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.IN, Length = 255, Length2 = 510)] string requtext,
+            [XmlElement("ECHOTEXT", Form = XmlSchemaForm.Unqualified)] [RfcParameter(AbapName = "ECHOTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 255, Length2 = 510)] out string echotext,
+            [XmlElement("RESPTEXT", Form = XmlSchemaForm.Unqualified)] [RfcParameter(AbapName = "RESPTEXT", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.OUT, Length = 255, Length2 = 510)] out string resptext)
         {
             object[] results = SAPInvoke("StfcCallback", new object[] { requtext });
             echotext = (string)results[0];

@@ -133,6 +133,8 @@ namespace SAP.Connector
                     NCoTrace.WriteError("Couldn't do RFC_PING to close session state: " + ex.Message);
                 }
             }
+            // Closed: the next call opens a new session with session_mode=1.
+            mode = SoapConnection.Mode.uninitialized;
         }
 
         protected internal override void BeforeCall(SAPClient sapclient)

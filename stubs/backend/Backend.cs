@@ -45,6 +45,7 @@ namespace Backend
         public static void Log(string format, params object[] args) { if (Verbose) lock (Users) Console.WriteLine(format, args); }
         public static readonly Dictionary<string, string> Users = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         static int sessions;
+        public static int NextSession() { return Interlocked.Increment(ref sessions); }
         static readonly byte[] secret = new byte[32];
 
         static int Main(string[] args)
@@ -66,6 +67,7 @@ namespace Backend
             }
             if (SysId == null) SysId = CodePage == "4103" ? "BCU" : "BCK";
             if (OutDir != null) Directory.CreateDirectory(OutDir);
+            if (HttpPort != 0) Soap.Start(HttpPort);
             try { Host = Dns.GetHostName(); } catch (Exception) { }
             RandomNumberGenerator.Create().GetBytes(secret);
             int port = 3300 + int.Parse(SysNr);
