@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Xml;
@@ -8,16 +9,6 @@ namespace SAP.Connector.Tests
 {
     public class ConfigTests
     {
-        const string Section = @"<Connector ValidateRfcStructures='true'>
-  <Trace Level='Warning' File='trace.log' />
-  <ConnectionPool MaxOpenConnections='3' MaxIdleTime='60' />
-  <AllowedToStart><Item Name='sapgui' /><Item Name='other prog' Allowed='false' /></AllowedToStart>
-  <Destinations Default='QA'>
-    <Item DestinationName='DEV' AppServerHost='devhost' SystemNumber='1' Client='100' Username='u' Password='p' Language='EN' />
-    <Item DestinationName='QA' AppServerHost='qahost' SystemNumber='2' Client='200' />
-  </Destinations>
-</Connector>";
-
         static Config Read(string xml)
         {
             XmlDocument doc = new XmlDocument();
@@ -26,23 +17,56 @@ namespace SAP.Connector.Tests
         }
 
         [Fact]
-        public void SectionFillsConfigAndDefaultDestinationComesFirst()
+        public void ApplicationConfigLandsInConfigInstance()
         {
-            Config config = Read(Section);
-
-            Assert.True(config.ValidateRfcStructures);
-            Assert.Equal(TraceLevel.Warning, config.Trace.Level);
-            Assert.Equal("trace.log", config.Trace.File);
-            Assert.Equal(3, config.ConnectionPool.MaxOpenConnections);
-            Assert.Equal(60, config.ConnectionPool.MaxIdleTime);
-            Assert.Equal(5, config.ConnectionPool.CleanupInterval);
+            // tests/App.config
+            Config config = Config.Instance;
+            Assert.Equal(TraceLevel.Error, config.Trace.Level);
+            Assert.Equal("sap-trace.log", config.Trace.File);
+            Assert.Equal(2, config.ConnectionPool.MaxCapacity);
+            Assert.Equal(1, config.ConnectionPool.CleanupInterval);
+            Assert.Equal(0, config.ConnectionPool.MaxOpenConnections);
             Assert.Equal(2, config.AllowedToStart.Length);
             Assert.False(config.AllowedToStart[1].Allowed);
 
             Assert.Equal("QA", config.GetDestinationByName(null).DestinationName);
-            ConfigDestination dev = config.GetDestinationByName("DEV");
-            Assert.Equal("ASHOST=devhost SYSNR=01 CLIENT=100 USER=u PASSWD=p LANG=EN", dev.ConnectionString);
+            Assert.Equal("ASHOST=qahost SYSNR=01 CLIENT=100", config.GetDestinationByName("QA").ConnectionString);
+            Assert.Equal("ASHOST=localhost SYSNR=00 CLIENT=000 USER=DEMO PASSWD=secret LANG=EN", config.GetDestinationByName("DEV").ConnectionString);
             Assert.Null(config.GetDestinationByName("PROD"));
+        }
+
+        /// <summary>
+        /// Runs in a new application domain, as at an application's start: under Mono the first
+        /// web service proxy of a domain replaces its configuration system, after which the
+        /// application's configuration file is no longer read.
+        /// </summary>
+        static void InFreshDomain()
+        {
+            Config config = Config.GetConfig(new System.ComponentModel.Component());
+            AppDomain.CurrentDomain.SetData("allowed", config.AllowedToStart.Length);
+            AppDomain.CurrentDomain.SetData("systems", string.Join(",", SAPLogonDestination.GetSystemNames()));
+            SAPLogonDestination logon = new SAPLogonDestination();
+            logon.SystemName = "Quality system";
+            logon.Client = 200;
+            logon.Username = "U";
+            AppDomain.CurrentDomain.SetData("logon", logon.ConnectionString);
+        }
+
+        [Fact]
+        public void ComponentConfigAndSapLogonIniComeFromTheApplicationsSettings()
+        {
+            AppDomain domain = AppDomain.CreateDomain("fresh", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(InFreshDomain);
+                Assert.Equal(2, domain.GetData("allowed"));
+                Assert.Equal("Development system,Quality system", domain.GetData("systems"));
+                Assert.Equal("ASHOST=qahost SYSNR=01 CLIENT=200 USER=U", domain.GetData("logon"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
         }
 
         [Fact]
@@ -60,7 +84,8 @@ namespace SAP.Connector.Tests
         public void TraceWritesOnlyLinesItsLevelAllows()
         {
             Config config = Config.Instance;
-            string file = Path.GetTempFileName();
+            TraceLevel level = config.Trace.Level;
+            string oldFile = config.Trace.File, file = Path.GetTempFileName();
             config.Trace.File = file;
             try
             {
@@ -77,8 +102,8 @@ namespace SAP.Connector.Tests
             }
             finally
             {
-                config.Trace.Level = TraceLevel.Off;
-                config.Trace.File = null;
+                config.Trace.Level = level;
+                config.Trace.File = oldFile;
                 File.Delete(file);
             }
         }

@@ -8,8 +8,8 @@ namespace SAP.Connector
 {
     /// <summary>
     /// A destination that takes server and system number of a system listed in saplogon.ini. The
-    /// file is named by the appSetting SAP.Connector.SAPLogonIni, else saplogon.ini in the Windows
-    /// folder; it lists the systems as ItemN entries of its [Description], [Server] and [Database]
+    /// file is named by the appSetting SAP.Connector.SAPLogonIni (relative to the application's
+    /// folder), else saplogon.ini in the Windows folder; it lists the systems as ItemN entries of its [Description], [Server] and [Database]
     /// sections.
     /// </summary>
     [Description("SAPLogonDestination")]
@@ -122,7 +122,7 @@ namespace SAP.Connector
                 string path = ConfigurationSettings.AppSettings["SAP.Connector.SAPLogonIni"];
                 if (path == null || path.Length == 0)
                     path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "saplogon.ini");
-                return path;
+                return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path);
             }
         }
 

@@ -21,6 +21,7 @@ namespace Backend
         public Stream S;
         public string User, Client, Lang;
         public int No;
+        public int Calls;               // STFC_CONNECTION calls in this context; RfcCleanupContext resets it
         public string Tid;              // the TID of the tRFC/qRFC being run, else null
         public string Queue;            // the queue of the qRFC being run, else null
 
@@ -208,7 +209,7 @@ namespace Backend
                             reply = Wire.Result(new Rec());
                             break;
                         case 'K':
-                            ss.No = Interlocked.Increment(ref sessions);
+                            ss.Calls = 0;
                             reply = Wire.Result(new Rec());
                             break;
                         default:

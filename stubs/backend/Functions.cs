@@ -19,7 +19,7 @@ namespace Backend
             { "STFC_CONNECTION", (s, i, o) =>
                 {
                     o["ECHOTEXT"] = V.Char(i.Str("REQUTEXT"));
-                    o["RESPTEXT"] = V.Char(string.Format("SYSID={0} USER={1} SESSION={2} CLIENT={3}", Program.SysId, s.User, s.No, s.Client));
+                    o["RESPTEXT"] = V.Char(string.Format("SYSID={0} USER={1} SESSION={2} CALLS={3} CLIENT={4}", Program.SysId, s.User, s.No, ++s.Calls, s.Client));
                 } },
 
             // echo of a structure of every scalar type and of a table of it (in, out, changing)
