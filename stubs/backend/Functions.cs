@@ -77,6 +77,8 @@ namespace Backend
                     o["RESPTEXT"] = V.Char(r.Str("RESPTEXT"));
                 } },
 
+            { "DDIF_FIELDINFO_GET", Dictionary.FieldInfoGet },
+
             // IDocs by tRFC: each TID's IDoc goes to --out as <TID>.idoc, control lines first
             { "IDOC_INBOUND_ASYNCHRONOUS", (s, i, o) => WriteIDoc(s, i.Table("IDOC_CONTROL_REC_40"), i.Table("IDOC_DATA_REC_40")) },
             { "INBOUND_IDOC_PROCESS", (s, i, o) => WriteIDoc(s, i.Table("IDOC_CONTROL"), i.Table("IDOC_DATA")) },

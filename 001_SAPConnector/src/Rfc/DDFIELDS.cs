@@ -8,7 +8,7 @@ namespace SAP.Connector.Rfc
 	/// Typed table of DFIES rows. GetElementType and CreateNewRow must name the same row type, or
 	/// the rows the base table builds would not match the casts in the indexer.
 	/// </summary>
-	internal class DDFIELDS: SAPTable
+	public class DDFIELDS: SAPTable
 	{  
 		public override Type GetElementType()
 		{

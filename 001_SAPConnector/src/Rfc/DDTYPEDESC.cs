@@ -9,7 +9,7 @@ namespace SAP.Connector.Rfc
 	/// </summary>
 	[XmlTypeAttribute(Namespace="urn:sap-com:document:sap:rfc:functions")]
 	[RfcStructureAttribute(AbapName="DDTYPEDESC", Length=48, Length2=80)]
-	internal class DDTYPEDESC: SAPStructure
+	public class DDTYPEDESC: SAPStructure
 	{
 		private string _Typename;
 		private string _Typekind;

@@ -8,7 +8,7 @@ namespace SAP.Connector.Rfc
 	/// Typed table of DDTYPEDESC rows. GetElementType and CreateNewRow must agree with the cast in
 	/// the indexer.
 	/// </summary>
-	internal class DDTYPELIST: SAPTable
+	public class DDTYPELIST: SAPTable
 	{  
 		public override Type GetElementType()
 		{

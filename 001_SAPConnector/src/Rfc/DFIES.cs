@@ -12,7 +12,7 @@ namespace SAP.Connector.Rfc
 	/// </summary>
 	[XmlTypeAttribute(Namespace="urn:sap-com:document:sap:rfc:functions")]
 	[RfcStructureAttribute(AbapName="DFIES", Length=669, Length2=1338)]
-	internal class DFIES: SAPStructure
+	public class DFIES: SAPStructure
 	{
 		private string _Tabname;
 		private string _Fieldname;
