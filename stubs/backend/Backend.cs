@@ -291,12 +291,21 @@ namespace Backend
         public static void Route(string progId, Stream cs)
         {
             Reg reg = null;
-            lock (regs)
+            // a registration still serving a client that just closed is free again in a moment
+            for (int wait = 0; reg == null && wait < 30; wait++)
             {
-                // an idle server never sends: readable means it closed the connection
-                regs.RemoveAll(x => { bool gone = !x.Busy && x.Tc.Client.Poll(0, SelectMode.SelectRead); if (gone) x.Tc.Close(); return gone; });
-                reg = regs.Find(x => !x.Busy && string.Equals(x.ProgId, progId, StringComparison.OrdinalIgnoreCase));
-                if (reg != null) reg.Busy = true;
+                bool busy;
+                lock (regs)
+                {
+                    // an idle server never sends: readable means it closed the connection
+                    regs.RemoveAll(x => { bool gone = !x.Busy && x.Tc.Client.Poll(0, SelectMode.SelectRead); if (gone) x.Tc.Close(); return gone; });
+                    Predicate<Reg> named = x => string.Equals(x.ProgId, progId, StringComparison.OrdinalIgnoreCase);
+                    reg = regs.Find(x => !x.Busy && named(x));
+                    if (reg != null) reg.Busy = true;
+                    busy = reg == null && regs.Exists(named);
+                }
+                if (!busy) break;
+                Thread.Sleep(100);
             }
             if (reg == null)
             {
