@@ -40,9 +40,21 @@ namespace SAP.Connector.Tests
         /// web service proxy of a domain replaces its configuration system, after which the
         /// application's configuration file is no longer read.
         /// </summary>
+        class DesignSite : System.ComponentModel.ISite
+        {
+            public System.ComponentModel.IComponent Component { get; set; }
+            public System.ComponentModel.IContainer Container { get { return null; } }
+            public bool DesignMode { get { return true; } }
+            public string Name { get; set; }
+            public object GetService(Type serviceType) { return null; }
+        }
+
         static void InFreshDomain()
         {
-            Config config = Config.GetConfig(new System.ComponentModel.Component());
+            // A component in design mode, where no designer configuration processor is present.
+            System.ComponentModel.Component component = new System.ComponentModel.Component();
+            component.Site = new DesignSite();
+            Config config = Config.GetConfig(component);
             AppDomain.CurrentDomain.SetData("allowed", config.AllowedToStart.Length);
             AppDomain.CurrentDomain.SetData("systems", string.Join(",", SAPLogonDestination.GetSystemNames()));
             SAPLogonDestination logon = new SAPLogonDestination();

@@ -29,6 +29,9 @@ namespace SAP.Connector.Tests
     [RfcStructure(AbapName = "RFCINNER")]
     public class RFCINNER : SAPStructure
     {
+        public RFCINNER() { }
+        public RFCINNER(string Code, int Amount) { this.Code = Code; this.Amount = Amount; }
+
         [RfcField(AbapName = "CODE", RfcType = RFCTYPE.CHAR, Offset = 0)]
         public string Code { get; set; }
         [RfcField(AbapName = "AMOUNT", RfcType = RFCTYPE.INT, Offset = 1)]
