@@ -7,19 +7,8 @@ namespace SAP.Connector.Rfc
     /// One field of a deep structure's flat layout: Length and Offset for a single-byte partner,
     /// Length2 and Offset2 for a Unicode one.
     /// </summary>
-    public class RfcSubFieldAttribute : Attribute
+    public class RfcSubFieldAttribute : RfcFieldAttribute
     {
-        private string abapName = "";
-        private RFCTYPE rfcType = RFCTYPE.CHAR;
-        private int length, length2, decimals, offset, offset2;
-
-        public string AbapName { get { return abapName; } set { abapName = value; } }
-        public RFCTYPE RfcType { get { return rfcType; } set { rfcType = value; } }
-        public int Length { get { return length; } set { length = value; } }
-        public int Length2 { get { return length2; } set { length2 = value; } }
-        public int Decimals { get { return decimals; } set { decimals = value; } }
-        public int Offset { get { return offset; } set { offset = value; } }
-        public int Offset2 { get { return offset2; } set { offset2 = value; } }
     }
 
     /// <summary>
