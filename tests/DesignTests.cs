@@ -14,6 +14,13 @@ namespace SAP.Connector.Tests
 {
     public class DesignTests
     {
+        public DesignTests()
+        {
+            // As an application does at its start: under Mono a Page replaces the configuration
+            // system, after which the configuration file is no longer read.
+            Assert.NotNull(Config.Instance);
+        }
+
         /// <summary>
         /// The root designer the IDE would bring: no view, it only lets the page be designed.
         /// </summary>

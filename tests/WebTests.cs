@@ -16,6 +16,9 @@ namespace SAP.Connector.Tests
         public WebTests(BackendFixture backend)
         {
             this.backend = backend;
+            // As an application does at its start: under Mono a Page replaces the configuration
+            // system, after which the configuration file is no longer read.
+            Assert.NotNull(Config.Instance);
         }
 
         /// <summary>
