@@ -14,8 +14,7 @@ namespace SAP.Connector
     public class Config
     {
         /// <summary>
-        /// Cached result of Instance; stays null until the configuration system returns no section,
-        /// so a found section is never cached here.
+        /// Cached result of Instance: the section read on first use, or defaults without one.
         /// </summary>
         private static Config instance = null;
         /// <summary>
