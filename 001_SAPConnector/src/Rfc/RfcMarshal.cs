@@ -508,8 +508,9 @@ namespace SAP.Connector.Rfc
 
 		internal static IntPtr AllocZeroed(int len)
 		{
-			IntPtr p = Marshal.AllocHGlobal(Math.Max(len, 1));
-			Marshal.Copy(new byte[Math.Max(len, 1)], 0, p, Math.Max(len, 1));
+			byte[] zeros = new byte[Math.Max(len, 1)];
+			IntPtr p = Marshal.AllocHGlobal(zeros.Length);
+			Marshal.Copy(zeros, 0, p, zeros.Length);
 			return p;
 		}
 
