@@ -40,6 +40,14 @@ namespace SAP.Connector.Tests
             rfctable.Add(importstruct);
         }
 
+        [RfcMethod(AbapName = "STFC_STRING")]
+        public void StfcXmlData(
+            [RfcParameter(AbapName = "ISTRING", RfcType = RFCTYPE.XMLDATA, Direction = RFCINOUT.IN)] RFCTESTTable istring,
+            [RfcParameter(AbapName = "ESTRING", RfcType = RFCTYPE.XMLDATA, Direction = RFCINOUT.OUT)] out RFCTESTTable estring)
+        {
+            estring = istring;
+        }
+
         [RfcMethod(AbapName = "RFC_RAISE_ERROR")]
         public void RaiseError(
             [RfcParameter(AbapName = "MESSAGETYPE", RfcType = RFCTYPE.CHAR, Direction = RFCINOUT.IN, Length = 1, Length2 = 2)] string messagetype,
@@ -204,6 +212,26 @@ namespace SAP.Connector.Tests
                 "check " + tid, "confirm " + tid,
                 "check " + failing, "call " + failing + " fail", "rollback " + failing,
             }, server.Events.ToArray());
+        }
+
+        [Fact]
+        public void XmlDataArgumentReadsBackAsSent()
+        {
+            TestServer server = new TestServer("-aSRVXML -glocalhost -xsapgw" + backend.SystemNumber);
+            server.Start();
+            TestServer.CallWhenRegistered(backend.GatewayConnectionString("SRVXML"), 10);
+            TestProxy proxy = new TestProxy(backend.GatewayConnectionString("SRVXML"));
+            RFCTESTTable table = new RFCTESTTable();
+            for (int i = 0; i < 3; i++)
+                table.Add(RfcClientTests.Sample(i));
+            table[2].RfcChar30 = "Gr\u00fc\u00dfe & <mehr>";
+            RFCTESTTable echo;
+            proxy.StfcXmlData(table, out echo);
+            Assert.Equal(3, echo.Count);
+            for (int i = 0; i < 3; i++)
+                RfcClientTests.AssertSame(table[i], echo[i]);
+            proxy.Connection.Close();
+            server.Stop();
         }
 
         [Fact]

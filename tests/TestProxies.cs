@@ -124,6 +124,15 @@ namespace SAP.Connector.Tests
             exstring = (byte[])results[1];
         }
 
+        [RfcMethod(AbapName = "STFC_STRING")]
+        public void StfcXmlData(
+            [RfcParameter(AbapName = "ISTRING", RfcType = RFCTYPE.XMLDATA, Direction = RFCINOUT.IN)] RFCTESTTable istring,
+            [RfcParameter(AbapName = "ESTRING", RfcType = RFCTYPE.XMLDATA, Direction = RFCINOUT.OUT)] out RFCTESTTable estring)
+        {
+            object[] results = SAPInvoke("StfcXmlData", new object[] { istring });
+            estring = (RFCTESTTable)results[0];
+        }
+
         [RfcMethod(AbapName = "RFC_RAISE_ERROR")]
         [SoapDocumentMethod("urn:sap-com:document:sap:rfc:functions:RFC_RAISE_ERROR", RequestNamespace = Ns, RequestElementName = "RFC_RAISE_ERROR", ResponseNamespace = Ns, ResponseElementName = "RFC_RAISE_ERROR.Response")]
         public void RfcRaiseError(

@@ -78,4 +78,25 @@ namespace SAP.Connector.Tests
             proxy.Connection.Close();
         }
     }
+
+    public class UnicodeTransactionTests : IClassFixture<UnicodeBackendFixture>
+    {
+        private readonly UnicodeBackendFixture backend;
+
+        public UnicodeTransactionTests(UnicodeBackendFixture backend)
+        {
+            this.backend = backend;
+        }
+
+        [Fact]
+        public void OldLayoutIDocArrivesWhole()
+        {
+            string idoc = "EDI_DC    000000000000012347 30B 53 ORDERS02\nE1EDK01" + new string('x', 1045) + "END";
+            SAPIDocSender sender = new SAPIDocSender(backend.ConnectionString);
+            RfcTID tid = RfcTID.NewTID();
+            sender.SubmitIDoc(new StringReader(idoc), tid);
+            Assert.Equal(idoc.Split('\n'), File.ReadAllLines(Path.Combine(backend.OutDir, tid + ".idoc")));
+            sender.Connection.Close();
+        }
+    }
 }

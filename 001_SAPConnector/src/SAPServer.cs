@@ -817,12 +817,14 @@ namespace SAP.Connector
 					}
 					conn = new SAPConnection(this.programId, this.gwhost, this.sapgwxx, this.codepage, this.connString);
 					// A pause requested before the connection is accepted suspends this thread
-					// here. Continue resumes it, and it then goes on to Accept.
+					// here. Continue resumes it, and it then goes on to Accept; Stop resumes it
+					// to end.
 					if (status == SAPServerStatus.PausePending)
 					{
 						status = SAPServerStatus.Paused;
 						workerThread.Suspend();
 					}
+					if (status == SAPServerStatus.StopPending) break;
 					conn.Accept();
 					status = SAPServerStatus.Running;
 
@@ -890,9 +892,9 @@ namespace SAP.Connector
                     lastException = null;
 					conn.RfcClose();
 				}
-				// The loop exits unless a pause was requested or the host asked for a reconnect.
-				// With no host, action stays Terminate, so any error ends the thread.
-				if (status != SAPServerStatus.PausePending &&
+				// The loop exits on Stop, or unless a pause was requested or the host asked for a
+				// reconnect. With no host, action stays Terminate, so any error ends the thread.
+				if (status == SAPServerStatus.StopPending || status != SAPServerStatus.PausePending &&
 					action != ActionOnServerException.Reconnect &&
 					action != ActionOnServerException.AutoReconnect)
 				{

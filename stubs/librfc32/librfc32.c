@@ -1126,7 +1126,7 @@ static int tcp_connect(const char *host, int port)
     hints.ai_family = AF_UNSPEC;
     hints.ai_socktype = SOCK_STREAM;
     snprintf(ps, sizeof ps, "%d", port);
-    if (getaddrinfo(host, ps, &hints, &res) && getaddrinfo("127.0.0.1", ps, &hints, &res)) return -1;
+    if (getaddrinfo(host, ps, &hints, &res)) { errno = EHOSTUNREACH; return -1; }
     for (ai = res; ai; ai = ai->ai_next) {
         fd = socket(ai->ai_family, ai->ai_socktype | SOCK_CLOEXEC, ai->ai_protocol);
         if (fd < 0) continue;

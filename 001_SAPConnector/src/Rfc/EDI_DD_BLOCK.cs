@@ -9,7 +9,7 @@ namespace SAP.Connector.Rfc {
         private string _Block;
         
         /// <remarks/>
-        [RfcFieldAttribute("BLOCK", RFCTYPE.RFCTYPE_CHAR, 1055, 2100, 0, 0, 0)]
+        [RfcFieldAttribute("BLOCK", RFCTYPE.RFCTYPE_CHAR, 1055, 2110, 0, 0, 0)]
         public string Block {
             get {
                 return this._Block;

@@ -471,9 +471,10 @@ namespace SAP.Connector.Rfc
 						text = (string)src;
 					else if (src != null)
 					{
-						StringWriter writer = new StringWriter(CultureInfo.InvariantCulture);
-						GetXmlSerializer(rfcParamName, t).Serialize(writer, src);
-						text = writer.ToString();
+						// Written as UTF-8, the encoding the text goes in.
+						MemoryStream stream = new MemoryStream();
+						GetXmlSerializer(rfcParamName, t).Serialize(stream, src);
+						text = Encoding.UTF8.GetString(stream.ToArray());
 					}
 					byte[] bytes = Encoding.UTF8.GetBytes(text + "\0");
 					IntPtr content = Marshal.AllocHGlobal(bytes.Length);

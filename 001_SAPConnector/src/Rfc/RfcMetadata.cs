@@ -81,7 +81,8 @@ namespace SAP.Connector.Rfc
         /// The flat layout of a structure whose components nest other structures: its own fields
         /// (DFIES_TAB) with each nested one (COMPTYPE 'S', type in ROLLNAME) replaced by the fields
         /// of that type, read the same way. Each field is aligned to its size (FLOAT 8, INT 4,
-        /// INT2 2, and in the Unicode layout characters 2). False when the partner doesn't know it.
+        /// INT2 2, and in the Unicode layout characters 2), a nested structure and the whole to
+        /// their strictest component. False when the partner doesn't know it.
         /// </summary>
         public bool GetFlatStructFromDeepStruct(string abapName, out RfcSubFieldAttribute[] fields,
             out int lengthDataTypeC, out int lengthDataTypeN)
@@ -103,22 +104,36 @@ namespace SAP.Connector.Rfc
                 return false;
 
             ArrayList flat = new ArrayList();
-            int maxAlign = 1;
-            Flatten(top, flat, ref lengthDataTypeC, ref lengthDataTypeN, ref maxAlign);
-            lengthDataTypeC = Align(lengthDataTypeC, maxAlign);
-            lengthDataTypeN = Align(lengthDataTypeN, Math.Max(maxAlign, 2));
+            int alignC = 1, alignN = 1;
+            Flatten(top, flat, ref lengthDataTypeC, ref lengthDataTypeN, ref alignC, ref alignN);
+            lengthDataTypeC = Align(lengthDataTypeC, alignC);
+            lengthDataTypeN = Align(lengthDataTypeN, alignN);
             fields = (RfcSubFieldAttribute[])flat.ToArray(typeof(RfcSubFieldAttribute));
             return true;
         }
 
-        private void Flatten(DDFIELDS fields, ArrayList flat, ref int offC, ref int offN, ref int maxAlign)
+        private void Flatten(DDFIELDS fields, ArrayList flat, ref int offC, ref int offN, ref int alignC, ref int alignN)
         {
             foreach (DFIES field in fields)
             {
                 if (field.Comptype == "S")
                 {
                     X030L nested;
-                    Flatten(GetFieldInfo(field.Rollname, out nested), flat, ref offC, ref offN, ref maxAlign);
+                    ArrayList inner = new ArrayList();
+                    int lenC = 0, lenN = 0, innerC = 1, innerN = 1;
+                    Flatten(GetFieldInfo(field.Rollname, out nested), inner, ref lenC, ref lenN, ref innerC, ref innerN);
+                    offC = Align(offC, innerC);
+                    offN = Align(offN, innerN);
+                    foreach (RfcSubFieldAttribute part in inner)
+                    {
+                        part.Offset += offC;
+                        part.Offset2 += offN;
+                        flat.Add(part);
+                    }
+                    offC += Align(lenC, innerC);
+                    offN += Align(lenN, innerN);
+                    alignC = Math.Max(alignC, innerC);
+                    alignN = Math.Max(alignN, innerN);
                     continue;
                 }
 
@@ -149,7 +164,8 @@ namespace SAP.Connector.Rfc
                 sub.Offset2 = offN = Align(offN, isText ? 2 : align);
                 offC += sub.Length;
                 offN += sub.Length2;
-                maxAlign = Math.Max(maxAlign, align);
+                alignC = Math.Max(alignC, align);
+                alignN = Math.Max(alignN, isText ? 2 : align);
                 flat.Add(sub);
             }
         }
