@@ -124,6 +124,20 @@ namespace SAP.Connector.Tests
         public void ProxyEchoesEveryScalarTypeInStructuresAndTables()
         {
             EchoStructuresAndTables(backend.ConnectionString);
+
+            // One-digit parts between separators keep their places; a NUM wider than its field fails.
+            TestProxy proxy = new TestProxy(backend.ConnectionString);
+            RFCTEST sample = Sample(0), echo;
+            sample.RfcDate = "2026-1-5";
+            sample.RfcTime = "9:5:3";
+            RFCTESTTable table = new RFCTESTTable();
+            string resptext;
+            proxy.StfcStructure(sample, out echo, out resptext, ref table);
+            Assert.Equal("20260105", echo.RfcDate);
+            Assert.Equal("090503", echo.RfcTime);
+            sample.RfcNum = "12345678901";
+            Assert.Throws<RfcMarshalException>(() => proxy.StfcStructure(sample, out echo, out resptext, ref table));
+            proxy.Connection.Close();
         }
 
         [Fact]

@@ -1028,7 +1028,7 @@ EXPORT int RfcCallReceiveEx(int h, const char *fn, RFC_PARAMETER *exp, RFC_PARAM
     CONN_OR_FAIL(c, h);
     int rc = send_call(c, 'C', NULL, NULL, 0, fn, exp, chg, tab);
     if (!rc) rc = handle_reply(c, imp, chg, tab, &e);
-    if (exc && e) *exc = strdup(e);      /* the caller's marshaller frees it */
+    if (exc) *exc = (char *)e;           /* the library's own buffer, as for RfcCallReceive */
     return rc;
 }
 

@@ -64,7 +64,7 @@ namespace SAP.Connector.Rfc
 			}
 		}
 		[XmlElement("DDLANGUAGE")]
-		[RfcFieldAttribute(AbapName="DDLANGUAGE", RfcType=RFCTYPE.RFCTYPE_CHAR, Length=2, Length2=2, Offset=22, Offset2=44)]
+		[RfcFieldAttribute(AbapName="DDLANGUAGE", RfcType=RFCTYPE.RFCTYPE_CHAR, Length=1, Length2=2, Offset=22, Offset2=44)]
 		public string Ddlanguage
 		{ 
 			get

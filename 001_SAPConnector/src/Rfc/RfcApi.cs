@@ -123,11 +123,12 @@ namespace SAP.Connector.Rfc
 		[SuppressUnmanagedCodeSecurity]
 		internal static extern int RfcCallReceive( int handle, [MarshalAs(UnmanagedType.LPStr)] string function, [In][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] RFC_PARAMETER[] exporting, [In, Out][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] RFC_PARAMETER[] importing, [In, Out][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] RFC_TABLE[] tables, out IntPtr exception);
 		/// <summary>
-		/// Unlike RfcCallReceive, the exception name is marshalled straight to a managed string.
+		/// As for RfcCallReceive, exception is a native pointer of the library's that is not freed
+		/// here.
 		/// </summary>
 		[DllImport( "librfc32.dll", CharSet = CharSet.Ansi, EntryPoint = "RfcCallReceiveEx")]
 		[SuppressUnmanagedCodeSecurity]
-		internal static extern int RfcCallReceiveEx( int handle, [MarshalAs(UnmanagedType.LPStr)] string function, [In][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] RFC_PARAMETER[] exporting, [In, Out][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] RFC_PARAMETER[] importing, [In, Out][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] RFC_PARAMETER[] changinging, [In, Out][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] RFC_TABLE[] tables, [Out][MarshalAs(UnmanagedType.LPStr)] out string exception);
+		internal static extern int RfcCallReceiveEx( int handle, [MarshalAs(UnmanagedType.LPStr)] string function, [In][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] RFC_PARAMETER[] exporting, [In, Out][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] RFC_PARAMETER[] importing, [In, Out][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] RFC_PARAMETER[] changinging, [In, Out][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] RFC_TABLE[] tables, out IntPtr exception);
 		/// <summary>
 		/// Tid points to a transaction ID buffer such as the one built by RfcTIDUtil.CreateNewTid;
 		/// the same ID must be reused when the call is repeated.
@@ -167,11 +168,11 @@ namespace SAP.Connector.Rfc
 
 		/// <summary>
 		/// All outputs are written by the native side; on a failing return code they should not be
-		/// read.
+		/// read. Heads, Fields, SId and exception point into the library's own memory.
 		/// </summary>
 		[DllImport("librfc32.dll",CharSet = CharSet.Ansi, EntryPoint = "RfcGetStructureInfoFlat")]
 		[SuppressUnmanagedCodeSecurity]
-		internal static extern int RfcGetStructureInfoFlat(int hRfc,[MarshalAs(UnmanagedType.LPStr)] string StructureName,int bInstall,out int CntHeads,[MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)]out IntPtr Heads,out int CntFields,[MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] out RFC_UNICODE_TYPE_ELEMENT[] Fields,out RFCTYPE TypeKind,out int B1Slen,out int B2Slen,out int B4Slen,out byte[] SId,out int TypeHandle,[MarshalAs(UnmanagedType.LPStr)] out string exception);
+		internal static extern int RfcGetStructureInfoFlat(int hRfc,[MarshalAs(UnmanagedType.LPStr)] string StructureName,int bInstall,out int CntHeads,out IntPtr Heads,out int CntFields,out IntPtr Fields,out RFCTYPE TypeKind,out int B1Slen,out int B2Slen,out int B4Slen,out IntPtr SId,out int TypeHandle,out IntPtr exception);
 
 
 		[DllImport("librfc32.dll", CharSet = CharSet.Ansi, EntryPoint = "RfcSendData")]

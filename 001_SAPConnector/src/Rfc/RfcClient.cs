@@ -176,6 +176,8 @@ namespace SAP.Connector.Rfc
                 {
                     RFC_ERROR_INFO_EX rfcErrorInfoEx = new RFC_ERROR_INFO_EX();
                     RfcApi.RfcLastErrorEx(rfcErrorInfoEx);
+                    RFC_PARAMETER.FreeParameters(rfcParamsOut);
+                    RFC_TABLE.FreeTables(rfcTables);
                     
                     SAPConnection.ThrowRfcException(rfcErrorInfoEx, conn.CodepageEncoding, conn.languageCode);
                 }
@@ -267,11 +269,14 @@ namespace SAP.Connector.Rfc
             }
 
             RfcInvokeDelegate ftpDelegate = new RfcInvokeDelegate(this.RfcInvoke);
-            ar = ftpDelegate.BeginInvoke(proxy, method, methodParamsIn, callback, asyncState);
-
             // Entries are keyed by the IAsyncResult and removed in EndRfcInvoke. A call that is
-            // never ended leaves its entry, and the Control it references, in this table.
-            if (c != null) controlCallers[ar] = c;
+            // never ended leaves its entry, and the Control it references, in this table. The
+            // entry is stored under the table's lock before a callback's EndRfcInvoke can look.
+            lock (controlCallers)
+            {
+                ar = ftpDelegate.BeginInvoke(proxy, method, methodParamsIn, callback, asyncState);
+                if (c != null) controlCallers[ar] = c;
+            }
 
             return ar;
         }
@@ -291,12 +296,16 @@ namespace SAP.Connector.Rfc
 
             // if the call was made in the context 
             // of a form, refresh bound grids
-            Control c = (Control)controlCallers[ar];
+            Control c;
+            lock (controlCallers)
+            {
+                c = (Control)controlCallers[ar];
+                controlCallers.Remove(ar);
+            }
 
             if (c != null) 
             {
                 proxy.RefreshBoundTables(ret, c);
-                controlCallers.Remove(ar);
             }
             return ret;
         }
@@ -622,8 +631,8 @@ namespace SAP.Connector.Rfc
         /// <returns>methodInfo</returns>
         private static RfcMethodAttribute GetMethodRfcAttribute(SAPConnection conn, Type t, string method, ref MethodInfo m)
         {
-            // Locking on the Type serializes lookups per proxy type.
-            lock (t)
+            // One lock for every proxy type, as the caches are shared and take one writer.
+            lock (_methodRfcAttributes)
             {
                 // The attribute key includes the connection's SystemID, so different systems may
                 // resolve different attributes. The MethodInfo key does not include it.
@@ -666,7 +675,7 @@ namespace SAP.Connector.Rfc
         /// <returns>methodInfo</returns>
         private static RfcMethodAttribute GetMethodRfcAttribute(SAPConnection conn, Type t, MethodInfo m)
         {
-            lock (t)
+            lock (_methodRfcAttributes)
             {
                 // Same key layout as the name-based overload, so both fill and read one cache.
                 RfcMethodAttribute methodAttr = (RfcMethodAttribute)_methodRfcAttributes[conn.SystemID + t.FullName + m.Name];
@@ -683,7 +692,7 @@ namespace SAP.Connector.Rfc
 
         private static RfcParameterAttribute GetParameterRfcAttribute(SAPConnection conn, Type t, MethodInfo m, ParameterInfo p)
         {
-            lock (t)
+            lock (_ParameterRfcAttributes)
             {
                 // The key adds the parameter name to the method key. Null results are looked up
                 // again each time, as for methods.

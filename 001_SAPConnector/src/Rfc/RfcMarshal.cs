@@ -629,9 +629,9 @@ namespace SAP.Connector.Rfc
 			XmlSerializer m = (XmlSerializer)_xmlSerializers[rfcParamName + t.FullName]; 
 			if ( null == m ) 
 			{
-				// Locking on the type serializes creation for that type only; other types are
-				// built concurrently.
-				lock(t)
+				// Creation is serialized under the cache's lock, the one writer the shared table
+				// allows.
+				lock(_xmlSerializers)
 				{
 					m = (XmlSerializer)_xmlSerializers[rfcParamName + t.FullName]; 
 					if ( null == m ) 
@@ -660,8 +660,9 @@ namespace SAP.Connector.Rfc
 					return "00000000";
 				}
 			}
-			// Blanks become zeros and separators are dropped, then the result is right-padded with
-			// zeros, for example "2024-1-5" becomes "2024150" then "20241500".
+			// Blanks become zeros and separators are dropped, each part left-padded to two digits,
+			// then the result is right-padded with zeros, for example "2024-1-5" becomes
+			// "20240105".
 			src=src.Replace(' ','0');
 			src=RemoveDelimitors(src);
 			src=src.PadRight(maxLength,'0');
@@ -676,15 +677,15 @@ namespace SAP.Connector.Rfc
 			string [] parts=src.Split(delimitors);
 			string result="";
 			foreach( string part in parts ){
-				result=result+part;
+				result=result+part.PadLeft(2,'0');
 			}
 			return result;
 		}
 		
 
 		private static string ValidateRfcNum(string src, int len){
-			// NUM values are trimmed, must contain only digits, and are left-padded with zeros to
-			// the width; empty input becomes all zeros.
+			// NUM values are trimmed, must contain only digits and fit the width, and are
+			// left-padded with zeros to the width; empty input becomes all zeros.
 			if((src==null) || (src.Length<1)){
 				return new string('0',len);
 			}	
@@ -696,6 +697,9 @@ namespace SAP.Connector.Rfc
 					if(!Char.IsDigit(c)){
 						throw new RfcMarshalException("Value of type RFCTYPE_NUM contains non-digital character.");
 					}
+				}
+				if(src.Length > len){
+					throw new RfcMarshalException("Value of type RFCTYPE_NUM exceeds the field length of " + len + " digits.");
 				}
 				return src.PadLeft(len,'0');
 			}

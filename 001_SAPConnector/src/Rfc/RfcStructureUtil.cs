@@ -32,125 +32,130 @@ namespace SAP.Connector.Rfc
                 RFC_TYPE_ELEMENT[] rfcElements = null;
                 int nElements = 0;
 
-                rfcStruct = new RfcStructInfo();
-                RfcStructureAttribute rfcStructAttr;
-                rfcStructAttr = RfcAttributeUtil.GetRfcStructureAttribute(conn, t);
-                // An empty AbapName falls back to the .NET type name, which is used as the name
-                // the structure is registered under.
-                rfcStruct.abapName = rfcStructAttr.AbapName.Length == 0 ? t.ToString() : rfcStructAttr.AbapName;
-
-                // if the structure is a deep structure, we fetch attributes from the R/3 instead of through reflection
-                if (rfcStructAttr.IsRfcDeepStruct)
+                try
                 {
-                    RfcMetadata metadata = new RfcMetadata();
-                    metadata.Connection = conn;
-                    RfcSubFieldAttribute[] rfcSubFlds = null;
-                    int lengthDataTypeC, lengthDataTypeN;
-                    bool confirmDeepType = metadata.GetFlatStructFromDeepStruct(
-                        rfcStructAttr.AbapName, out rfcSubFlds, out lengthDataTypeC, out lengthDataTypeN);
-                    if (confirmDeepType)
-                    {
-                        rfcStruct.isRfcDeepStruct = true;
-                        nElements = rfcSubFlds.Length;
-                        // For a deep structure the layout comes from the remote system. Unicode
-                        // partners take the N-type length and offsets (Length2/Offset2), others
-                        // the C-type ones.
-                        rfcStruct.length = conn.IsPartnerUnicodeSystem ? lengthDataTypeN : lengthDataTypeC;
+                    rfcStruct = new RfcStructInfo();
+                    RfcStructureAttribute rfcStructAttr;
+                    rfcStructAttr = RfcAttributeUtil.GetRfcStructureAttribute(conn, t);
+                    // An empty AbapName falls back to the .NET type name, which is used as the name
+                    // the structure is registered under.
+                    rfcStruct.abapName = rfcStructAttr.AbapName.Length == 0 ? t.ToString() : rfcStructAttr.AbapName;
 
-                        rfcElements = new RFC_TYPE_ELEMENT[nElements];
-                        for (int i = 0; i < nElements; ++i)
+                    // if the structure is a deep structure, we fetch attributes from the R/3 instead of through reflection
+                    if (rfcStructAttr.IsRfcDeepStruct)
+                    {
+                        RfcMetadata metadata = new RfcMetadata();
+                        metadata.Connection = conn;
+                        RfcSubFieldAttribute[] rfcSubFlds = null;
+                        int lengthDataTypeC, lengthDataTypeN;
+                        bool confirmDeepType = metadata.GetFlatStructFromDeepStruct(
+                            rfcStructAttr.AbapName, out rfcSubFlds, out lengthDataTypeC, out lengthDataTypeN);
+                        if (confirmDeepType)
                         {
-                            rfcElements[i].name = rfcSubFlds[i].AbapName;
-                            rfcElements[i].type = rfcSubFlds[i].RfcType;
-                            rfcElements[i].length = conn.IsPartnerUnicodeSystem ? rfcSubFlds[i].Length2 : rfcSubFlds[i].Length;
-                            rfcElements[i].decimals = rfcSubFlds[i].Decimals;
-                            rfcElements[i].offset = conn.IsPartnerUnicodeSystem ? rfcSubFlds[i].Offset2 : rfcSubFlds[i].Offset;
+                            rfcStruct.isRfcDeepStruct = true;
+                            nElements = rfcSubFlds.Length;
+                            // For a deep structure the layout comes from the remote system. Unicode
+                            // partners take the N-type length and offsets (Length2/Offset2), others
+                            // the C-type ones.
+                            rfcStruct.length = conn.IsPartnerUnicodeSystem ? lengthDataTypeN : lengthDataTypeC;
+
+                            rfcElements = new RFC_TYPE_ELEMENT[nElements];
+                            for (int i = 0; i < nElements; ++i)
+                            {
+                                rfcElements[i].name = rfcSubFlds[i].AbapName;
+                                rfcElements[i].type = rfcSubFlds[i].RfcType;
+                                rfcElements[i].length = conn.IsPartnerUnicodeSystem ? rfcSubFlds[i].Length2 : rfcSubFlds[i].Length;
+                                rfcElements[i].decimals = rfcSubFlds[i].Decimals;
+                                rfcElements[i].offset = conn.IsPartnerUnicodeSystem ? rfcSubFlds[i].Offset2 : rfcSubFlds[i].Offset;
+                            }
+                        }
+                        else
+                        {
+                            string errMessage = "Either ABAP structure " + rfcStructAttr.AbapName + " desn't exist or it is not a TYPE1 deep structure.";
+                            throw new RfcMarshalException(errMessage);
                         }
                     }
                     else
                     {
-                        string errMessage = "Either ABAP structure " + rfcStructAttr.AbapName + " desn't exist or it is not a TYPE1 deep structure.";
-                        throw new RfcMarshalException(errMessage);
-                    }
-                }
-                else
-                {
-                    PropertyInfo[] properties = RfcStructureUtil.GetTypeProperties(t);
-                    rfcElements = new RFC_TYPE_ELEMENT[properties.Length];
-                    rfcStruct.length = conn.IsPartnerUnicodeSystem ? rfcStructAttr.Length2 : rfcStructAttr.Length;
+                        PropertyInfo[] properties = RfcStructureUtil.GetTypeProperties(t);
+                        rfcElements = new RFC_TYPE_ELEMENT[properties.Length];
+                        rfcStruct.length = conn.IsPartnerUnicodeSystem ? rfcStructAttr.Length2 : rfcStructAttr.Length;
 
-                    for (int i = 0; i < properties.Length; i++)
-                    {
-                        RfcFieldAttribute rfcFieldAttr = RfcAttributeUtil.GetRfcFieldAttribute(conn, properties[i]);
-                        if (rfcFieldAttr != null)
+                        for (int i = 0; i < properties.Length; i++)
                         {
-                            // nElements counts only properties that carry a field attribute. Array
-                            // slots past nElements stay zeroed, and only the first nElements are
-                            // handed to the runtime.
-                            rfcElements[nElements].name = rfcFieldAttr.AbapName;
-                            rfcElements[nElements].type = rfcFieldAttr.RfcType;
-                            switch (rfcFieldAttr.RfcType)
+                            RfcFieldAttribute rfcFieldAttr = RfcAttributeUtil.GetRfcFieldAttribute(conn, properties[i]);
+                            if (rfcFieldAttr != null)
                             {
-                                case RFCTYPE.RFCTYPE_CHAR:
-                                    rfcElements[nElements].length = conn.IsPartnerUnicodeSystem ? rfcFieldAttr.Length2 : rfcFieldAttr.Length;
-                                    break;
-                                case RFCTYPE.RFCTYPE_NUM:
-                                    rfcElements[nElements].length = conn.IsPartnerUnicodeSystem ? rfcFieldAttr.Length2 : rfcFieldAttr.Length;
-                                    break;
-                                case RFCTYPE.RFCTYPE_FLOAT:
-                                    rfcElements[nElements].length = 8;
-                                    break;
-                                case RFCTYPE.RFCTYPE_INT:
-                                    rfcElements[nElements].length = 4;
-                                    break;
-                                case RFCTYPE.RFCTYPE_INT2:
-                                    rfcElements[nElements].length = 2;
-                                    break;
-                                case RFCTYPE.RFCTYPE_INT1:
-                                    rfcElements[nElements].length = 1;
-                                    break;
-                                case RFCTYPE.RFCTYPE_TIME:
-                                    // Unicode partners use two bytes per character. TIME is 6
-                                    // characters, so it takes 6 bytes or 12; DATE is 8 characters,
-                                    // so it takes 8 bytes or 16.
-                                    rfcElements[nElements].length = conn.IsPartnerUnicodeSystem ? 12 : 6;
-                                    break;
-                                case RFCTYPE.RFCTYPE_DATE:
-                                    rfcElements[nElements].length = conn.IsPartnerUnicodeSystem ? 16 : 8;
-                                    break;
-                                default:
-                                    // Other types use the non-Unicode Length whatever the partner
-                                    // is.
-                                    rfcElements[nElements].length = rfcFieldAttr.Length;
-                                    break;
+                                // nElements counts only properties that carry a field attribute. Array
+                                // slots past nElements stay zeroed, and only the first nElements are
+                                // handed to the runtime.
+                                rfcElements[nElements].name = rfcFieldAttr.AbapName;
+                                rfcElements[nElements].type = rfcFieldAttr.RfcType;
+                                switch (rfcFieldAttr.RfcType)
+                                {
+                                    case RFCTYPE.RFCTYPE_CHAR:
+                                        rfcElements[nElements].length = conn.IsPartnerUnicodeSystem ? rfcFieldAttr.Length2 : rfcFieldAttr.Length;
+                                        break;
+                                    case RFCTYPE.RFCTYPE_NUM:
+                                        rfcElements[nElements].length = conn.IsPartnerUnicodeSystem ? rfcFieldAttr.Length2 : rfcFieldAttr.Length;
+                                        break;
+                                    case RFCTYPE.RFCTYPE_FLOAT:
+                                        rfcElements[nElements].length = 8;
+                                        break;
+                                    case RFCTYPE.RFCTYPE_INT:
+                                        rfcElements[nElements].length = 4;
+                                        break;
+                                    case RFCTYPE.RFCTYPE_INT2:
+                                        rfcElements[nElements].length = 2;
+                                        break;
+                                    case RFCTYPE.RFCTYPE_INT1:
+                                        rfcElements[nElements].length = 1;
+                                        break;
+                                    case RFCTYPE.RFCTYPE_TIME:
+                                        // Unicode partners use two bytes per character. TIME is 6
+                                        // characters, so it takes 6 bytes or 12; DATE is 8 characters,
+                                        // so it takes 8 bytes or 16.
+                                        rfcElements[nElements].length = conn.IsPartnerUnicodeSystem ? 12 : 6;
+                                        break;
+                                    case RFCTYPE.RFCTYPE_DATE:
+                                        rfcElements[nElements].length = conn.IsPartnerUnicodeSystem ? 16 : 8;
+                                        break;
+                                    default:
+                                        // Other types use the non-Unicode Length whatever the partner
+                                        // is.
+                                        rfcElements[nElements].length = rfcFieldAttr.Length;
+                                        break;
+                                }
+                                rfcElements[nElements].decimals = rfcFieldAttr.Decimals;
+                                rfcElements[nElements].offset = conn.IsPartnerUnicodeSystem ? rfcFieldAttr.Offset2 : rfcFieldAttr.Offset;
+
+                                nElements++;
                             }
-                            rfcElements[nElements].decimals = rfcFieldAttr.Decimals;
-                            rfcElements[nElements].offset = conn.IsPartnerUnicodeSystem ? rfcFieldAttr.Offset2 : rfcFieldAttr.Offset;
-
-                            nElements++;
                         }
-                    }
 
-                    if (doStructureValidation)
-                    {
-                        // when we run RFC_READ_TABLE ourselves, DO NOT call this check, so that we surpress infinite recursion
-                        RfcMetadata metaData = new RfcMetadata();
-                        metaData.Connection = conn;
-                        try
+                        if (doStructureValidation)
                         {
-                            // Attributes adjusted to match the R/3 values. If an exception is thrown,  trace it.
-                            nElements = metaData.GetStructureDescription(rfcStructAttr.AbapName, rfcElements, ref rfcStruct.length);
-                        }
-                        catch (Exception e)
-                        {
-                            NCoTrace.WriteError(e.Message);
+                            // when we run RFC_READ_TABLE ourselves, DO NOT call this check, so that we surpress infinite recursion
+                            RfcMetadata metaData = new RfcMetadata();
+                            metaData.Connection = conn;
+                            try
+                            {
+                                // Attributes adjusted to match the R/3 values. If an exception is thrown,  trace it.
+                                nElements = metaData.GetStructureDescription(rfcStructAttr.AbapName, rfcElements, ref rfcStruct.length);
+                            }
+                            catch (Exception e)
+                            {
+                                NCoTrace.WriteError(e.Message);
+                            }
                         }
                     }
                 }
-
-                // Restore the caller's validation setting. This step is skipped when an exception
-                // leaves the lock, so the flag then stays false on the connection.
-                conn.bValidateRfcStructure = doStructureValidation;
+                finally
+                {
+                    // Restore the caller's validation setting, also when building the layout
+                    // fails.
+                    conn.bValidateRfcStructure = doStructureValidation;
+                }
 
                 rfcStruct.rfcFieldsDescription = rfcElements;
                 rfcStruct.fldcnt = nElements;
@@ -169,7 +174,8 @@ namespace SAP.Connector.Rfc
 
                 // The entry is cached only after RfcInstallStructure succeeds, so a failed install
                 // is retried on the next call.
-                _rfcStructCache[conn.SystemID + t.FullName] = rfcStruct;
+                lock (_rfcStructCache)
+                    _rfcStructCache[conn.SystemID + t.FullName] = rfcStruct;
             }
 
             return rfcStruct;
@@ -198,20 +204,30 @@ namespace SAP.Connector.Rfc
             PropertyInfo[] properties = RfcStructureUtil.GetTypeProperties(EleType);
             // The buffer is twice the record length plus two bytes, but only structInfo.length
             // bytes are copied into each row. For example, a length of 100 gives a 202-byte buffer
-            // with 100 bytes copied per row. The buffer is reused, so every field must be written
-            // on each pass or bytes from the previous row carry over.
+            // with 100 bytes copied per row. The buffer is reused and cleared for each row, so a
+            // null element or field gives zeros, not the previous row's bytes.
             byte[] buf = new byte[structInfo.length * 2 + 2];
             Array ar = (Array)arr;
 
-            foreach (object item in ar)
+            try
             {
-                // ItAppLine appends a row and returns its native address. The row is then filled
-                // by copying the marshalled bytes.
-                IntPtr ptBuf = new IntPtr(RfcApi.ItAppLine(itab));
+                foreach (object item in ar)
+                {
+                    // ItAppLine appends a row and returns its native address. The row is then filled
+                    // by copying the marshalled bytes.
+                    IntPtr ptBuf = new IntPtr(RfcApi.ItAppLine(itab));
 
-                RfcStructureUtil.ToRfcStructure(item, buf, EleType, conn.CodepageEncoding, conn.IsPartnerUnicodeSystem, properties, structInfo);
+                    Array.Clear(buf, 0, buf.Length);
+                    RfcStructureUtil.ToRfcStructure(item, buf, EleType, conn.CodepageEncoding, conn.IsPartnerUnicodeSystem, properties, structInfo);
 
-                System.Runtime.InteropServices.Marshal.Copy(buf, 0, ptBuf, structInfo.length);
+                    System.Runtime.InteropServices.Marshal.Copy(buf, 0, ptBuf, structInfo.length);
+                }
+            }
+            catch
+            {
+                // A row that fails to marshal releases the table made here.
+                RfcApi.ItDelete(itab);
+                throw;
             }
 
             return itab;
@@ -487,9 +503,10 @@ namespace SAP.Connector.Rfc
             if (propertyInfos != null)
                 return propertyInfos;
 
-            // The lock is on the Type object. Two threads can still both miss the cache and build
-            // the entry; the later write replaces the earlier one with an equivalent array.
-            lock (t)
+            // The lock is on the shared cache, which takes one writer at a time. Two threads can
+            // still both miss the cache and build the entry; the later write replaces the earlier
+            // one with an equivalent array.
+            lock (_rfcStructurePropertyInfosCache)
             {
                 propertyInfos = t.GetProperties(BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
                 RfcFieldAttribute[] rfcFields = new RfcFieldAttribute[propertyInfos.Length];
