@@ -90,6 +90,21 @@ namespace SAP.Connector.Tests
             new SectionHandler().Serialize(config, section, doc);
 
             Assert.Equal("<Connector><Trace Level=\"Info\" /></Connector>", section.OuterXml);
+
+            // Other value types than primitives read back from where they are written.
+            Limits limits = new Limits();
+            limits.Until = new DateTime(2026, 12, 14, 8, 30, 0);
+            limits.Amount = 12.5m;
+            new SectionHandler().Serialize(limits, section, doc);
+            Limits read = (Limits)new SectionHandler(new Limits()).Create(null, null, section);
+            Assert.Equal(limits.Until, read.Until);
+            Assert.Equal(12.5m, read.Amount);
+        }
+
+        public class Limits
+        {
+            public DateTime Until { get; set; }
+            public decimal Amount { get; set; }
         }
 
         [Fact]

@@ -104,10 +104,19 @@ namespace SAP.Connector.Tests
                 Assert.True(opener.Join(5000));
                 Assert.True(second.IsOpen);
                 second.Close();
+
+                // A negative limit is none, also for a connection from the auto pool.
+                Config.Instance.ConnectionPool.MaxOpenConnections = -1;
+                Config.Instance.ConnectionPool.UseAutoPooling = true;
+                Thread getter = new Thread(() => Connection.GetConnection(backend.ConnectionString.Replace("LANG=EN", "LANG=ES")));
+                getter.IsBackground = true;
+                getter.Start();
+                Assert.True(getter.Join(5000));
             }
             finally
             {
                 Config.Instance.ConnectionPool.MaxOpenConnections = 0;
+                Config.Instance.ConnectionPool.UseAutoPooling = false;
             }
         }
 

@@ -107,7 +107,7 @@ namespace SAP.Connector
                 if (destinationType == typeof (string) || destinationType == typeof (InstanceDescriptor))
                     return true;
                 else
-                    return base.CanConvertFrom(context, destinationType);
+                    return base.CanConvertTo(context, destinationType);
             }
 
             public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value,
@@ -207,6 +207,7 @@ namespace SAP.Connector
         private PropertyDescriptorCollection myProps = null;
         private PropertyDescriptorCollection childProps = null;
         private PropertyDescriptorCollection allProps = null;
+        private Attribute[] allPropsFilter = null;
 
         private void DestinationTypeChanged()
         {
@@ -261,10 +262,11 @@ namespace SAP.Connector
 
         PropertyDescriptorCollection ICustomTypeDescriptor.GetProperties(Attribute[] attributes)
         {
-            // The merged list is cached until DestinationTypeChanged clears it; the attributes
-            // filter of later calls is not applied again.
-            if (allProps == null)
+            // The merged list is cached until DestinationTypeChanged clears it or another
+            // attributes filter is asked for.
+            if (allProps == null || attributes != allPropsFilter)
             {
+                allPropsFilter = attributes;
                 myProps = TypeDescriptor.GetProperties(this, attributes, true);
                 // Only the destination's properties marked Important are shown beside this
                 // component's own.

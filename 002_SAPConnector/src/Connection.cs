@@ -313,8 +313,8 @@ namespace SAP.Connector
                     }
                     int max = Config.Instance.ConnectionPool.MaxOpenConnections;
                     // Returns null when a new connection may be opened; the caller then creates
-                    // it.
-                    if (max == 0 || concurrentConnections < max)
+                    // it. A limit of zero or less means no limit, as in AllocReservation.
+                    if (max <= 0 || concurrentConnections < max)
                     {
                         NCoTrace.WriteInfo("Allowed to fetch new.");
                         return null;

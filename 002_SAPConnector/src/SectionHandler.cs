@@ -71,7 +71,9 @@ namespace SAP.Connector
                     // saved XML minimal.
                     if (value != null && p.ShouldSerializeValue(o))
                     {
-                        if (p.PropertyType.IsPrimitive || p.PropertyType == typeof(string) || p.PropertyType.IsEnum)
+                        // Value types and strings are attributes, which is where Deserialize reads
+                        // them.
+                        if (p.PropertyType.IsValueType || p.PropertyType == typeof(string))
                         {
                             XmlAttribute attr = doc.CreateAttribute(p.Name);
                             attr.Value = value.ToString();

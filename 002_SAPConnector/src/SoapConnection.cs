@@ -182,8 +182,8 @@ namespace SAP.Connector
             if (uriBuilder.Path.Length != 0 && uriBuilder.Path[0] != '/')
                 builder.Append('/');
             builder.Append(uriBuilder.Path);
-            builder.Append(uriBuilder.Fragment);
             builder.Append(uriBuilder.Query);
+            builder.Append(uriBuilder.Fragment);
             return builder.ToString();
         }
 
