@@ -15,7 +15,7 @@ namespace SAP.Connector.Tests
 
         public TestServer(string connectionString) : base(connectionString) { }
         public TestServer(string[] args) : base(args) { }
-        public TestServer(string programId, string gwhost, string sapgwxx) : base(programId, gwhost, sapgwxx, "") { }
+        public TestServer(string programId, string gwhost, string sapgwxx) : base(programId, gwhost, sapgwxx, null) { }
         public TestServer(string connectionString, SAPServerHost host) : base(connectionString, host) { }
 
         [RfcMethod(AbapName = "STFC_CONNECTION")]

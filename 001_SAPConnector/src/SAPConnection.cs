@@ -81,7 +81,10 @@ namespace SAP.Connector {
         /// <summary>
         /// Constructor. Creates a new instance of SAP.Connector.SAPConnection class from a specified IDestination.
         /// </summary>
-        public SAPConnection(IDestination dest) : base(dest) { }
+        public SAPConnection(IDestination dest) : base(dest)
+        {
+            bValidateRfcStructure = Config.Instance.ValidateRfcStructures;
+        }
 
         /// <summary>
         /// MemberwiseClone copies field values, so the copy keeps the live handle and refers to the
@@ -124,6 +127,7 @@ namespace SAP.Connector {
 
             // Kept in attr so that Accept can later build the encoding from it.
             attr.own_codepage = codepage;
+            bValidateRfcStructure = Config.Instance.ValidateRfcStructures;
         }
         ////// New: IsOpen
         /// <summary>

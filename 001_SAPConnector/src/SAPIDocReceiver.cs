@@ -58,7 +58,16 @@ namespace SAP.Connector {
 		// Begin, write and end run in this order so the writer chosen by the BeginReceive handler
 		// is the one passed to EndReceive.
 		TextWriter writeTo = OnBeginReceiving();
-		WriteIDocStream(writeTo, iDocControl, iDocData);
+		try
+		{
+			WriteIDocStream(writeTo, iDocControl, iDocData);
+		}
+		catch
+		{
+			// A failed write releases the writer; the call fails and the IDoc is not handed on.
+			if (writeTo != null) writeTo.Close();
+			throw;
+		}
 		OnEndReceiving(writeTo);
 	}
 
@@ -71,7 +80,15 @@ namespace SAP.Connector {
 		EDI_DD40_BLOCKList iDocDataRec40) 
 	{
 		TextWriter writeTo = OnBeginReceiving();
-		WriteIDoc40Stream(writeTo, iDocControlRec40, iDocDataRec40);
+		try
+		{
+			WriteIDoc40Stream(writeTo, iDocControlRec40, iDocDataRec40);
+		}
+		catch
+		{
+			if (writeTo != null) writeTo.Close();
+			throw;
+		}
 		OnEndReceiving(writeTo);
 	}
 

@@ -88,9 +88,8 @@ namespace SAP.Connector
 						// them. For example, allowed programs "a" and "b c" give the string a;"b
 						// c".
 						bool found = (program.Name.IndexOf(' ')>-1);
-						// Because the test is Length > 1, a first entry of a single character is
-						// not followed by a separator.
-						if(setting.Length>1)
+						// Every entry after the first is preceded by a separator.
+						if(setting.Length>0)
 						{
 							setting += ";";
 						}
@@ -506,7 +505,10 @@ namespace SAP.Connector
 			{
 				this.sapgwxx = sapgwxx;
 			}
-			this.codepage = codepage;
+			if(codepage!=null)
+			{
+				this.codepage = codepage;
+			}
 		}
 
 		/// <summary>
@@ -726,9 +728,10 @@ namespace SAP.Connector
 					workerThread.ApartmentState = comApartmentModel;
 				status = SAPServerStatus.StartPending;
 				workerThread.Start();
-				// Set as soon as the thread starts, before the gateway accepts the connection. Run
-				// later sets Paused or Running itself.
-				status = SAPServerStatus.Running;
+				// Set as soon as the thread starts, before the gateway accepts the connection,
+				// unless the worker has already changed it. Run later sets Paused or Running itself.
+				if (status == SAPServerStatus.StartPending)
+					status = SAPServerStatus.Running;
 			}
 		}
 
@@ -770,7 +773,7 @@ namespace SAP.Connector
 			{
 				// Only Running can move to PausePending. The worker closes the connection and
 				// suspends itself when it reconnects.
-				if (workerThread.IsAlive && SAPServerStatus.Running==status)
+				if (workerThread != null && workerThread.IsAlive && SAPServerStatus.Running==status)
 				{
 					status = SAPServerStatus.PausePending;
 				}
@@ -784,7 +787,7 @@ namespace SAP.Connector
 		{
 			lock(this)
 			{
-				if ((workerThread.ThreadState & ThreadState.Suspended)!=0 && SAPServerStatus.Paused==status)
+				if (workerThread != null && (workerThread.ThreadState & ThreadState.Suspended)!=0 && SAPServerStatus.Paused==status)
 				{
 					workerThread.Resume();
 				}
@@ -826,7 +829,9 @@ namespace SAP.Connector
 					}
 					if (status == SAPServerStatus.StopPending) break;
 					conn.Accept();
-					status = SAPServerStatus.Running;
+					// A stop or pause requested meanwhile is kept, and ends this pass below.
+					if (status != SAPServerStatus.StopPending && status != SAPServerStatus.PausePending)
+						status = SAPServerStatus.Running;
 
 
 					InstallServerInstance(this);
@@ -880,6 +885,7 @@ namespace SAP.Connector
 				}
 				catch (Exception error)
 				{
+                     NCoTrace.WriteError(error.Message);
                      if (host!=null)
                      {
                          action = host.OnServerException(this, error);
@@ -890,7 +896,7 @@ namespace SAP.Connector
                     // Cleared on every pass so an error from an earlier connection is not rethrown
                     // after a reconnect.
                     lastException = null;
-					conn.RfcClose();
+					if (conn != null) conn.RfcClose();
 				}
 				// The loop exits on Stop, or unless a pause was requested or the host asked for a
 				// reconnect. With no host, action stays Terminate, so any error ends the thread.
@@ -908,7 +914,10 @@ namespace SAP.Connector
 					Thread.Sleep(reconnectInterval * 1000);
 				}
 			}
-			_serverInstances.Remove(Thread.CurrentThread);
+			lock(typeof(SAPServer))
+			{
+				_serverInstances.Remove(Thread.CurrentThread);
+			}
 			status = SAPServerStatus.Stopped;
 		}
 
@@ -1294,8 +1303,9 @@ namespace SAP.Connector
 		{
 			// The cache key is the type name plus the method name, so overloads share a single
 			// attribute entry. A method with no attribute yields null, is never cached, and is
-			// looked up again on each call.
-			lock(t)
+			// looked up again on each call. One lock serves every server type, as the cache is
+			// shared and takes one writer.
+			lock(_methodRfcAttributes)
 			{
 				RfcMethodAttribute ma = (RfcMethodAttribute)_methodRfcAttributes[t.FullName + m.Name];
 				if(ma == null)
@@ -1309,7 +1319,7 @@ namespace SAP.Connector
 
 		private static RfcParameterAttribute GetParameterRfcAttribute(SAPConnection conn, Type t, MethodInfo m, ParameterInfo p)
 		{
-			lock(t)
+			lock(_parameterRfcAttributes)
 			{
 				// Parameters are keyed by type, method and parameter name. The same overload
 				// sharing applies here.
