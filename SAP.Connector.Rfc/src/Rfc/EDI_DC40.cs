@@ -53,35 +53,35 @@ namespace SAP.Connector.Rfc
 		/// As in EDI_DC, each Length2 and Offset2 is twice Length and Offset, and fields follow
 		/// each other with no gaps.
 		/// </summary>
-		[RfcFieldAttribute(AbapName = "Tabnam", RfcType = (RFCTYPE)0, Length = 10, Offset = 0, Length2 = 20, Offset2 = 0)]
+		[RfcFieldAttribute(AbapName = "Tabnam", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 10, Offset = 0, Length2 = 20, Offset2 = 0)]
 		public String Tabnam
 		{
 			get { return _Tabnam; }
 			set { _Tabnam = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Mandt", RfcType = (RFCTYPE)0, Length = 3, Offset = 10, Length2 = 6, Offset2 = 20)]
+		[RfcFieldAttribute(AbapName = "Mandt", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 3, Offset = 10, Length2 = 6, Offset2 = 20)]
 		public String Mandt
 		{
 			get { return _Mandt; }
 			set { _Mandt = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Docnum", RfcType = (RFCTYPE)0, Length = 16, Offset = 13, Length2 = 32, Offset2 = 26)]
+		[RfcFieldAttribute(AbapName = "Docnum", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 16, Offset = 13, Length2 = 32, Offset2 = 26)]
 		public String Docnum
 		{
 			get { return _Docnum; }
 			set { _Docnum = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Docrel", RfcType = (RFCTYPE)0, Length = 4, Offset = 29, Length2 = 8, Offset2 = 58)]
+		[RfcFieldAttribute(AbapName = "Docrel", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 4, Offset = 29, Length2 = 8, Offset2 = 58)]
 		public String Docrel
 		{
 			get { return _Docrel; }
 			set { _Docrel = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Status", RfcType = (RFCTYPE)0, Length = 2, Offset = 33, Length2 = 4, Offset2 = 66)]
+		[RfcFieldAttribute(AbapName = "Status", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 2, Offset = 33, Length2 = 4, Offset2 = 66)]
 		public String Status
 		{
 			get { return _Status; }
@@ -91,14 +91,14 @@ namespace SAP.Connector.Rfc
 		/// <summary>
 		/// From here on the order differs from EDI_DC: Direct sits at 35 here, not 43.
 		/// </summary>
-		[RfcFieldAttribute(AbapName = "Direct", RfcType = (RFCTYPE)0, Length = 1, Offset = 35, Length2 = 2, Offset2 = 70)]
+		[RfcFieldAttribute(AbapName = "Direct", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 1, Offset = 35, Length2 = 2, Offset2 = 70)]
 		public String Direct
 		{
 			get { return _Direct; }
 			set { _Direct = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Outmod", RfcType = (RFCTYPE)0, Length = 1, Offset = 36, Length2 = 2, Offset2 = 72)]
+		[RfcFieldAttribute(AbapName = "Outmod", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 1, Offset = 36, Length2 = 2, Offset2 = 72)]
 		public String Outmod
 		{
 			get { return _Outmod; }
@@ -109,14 +109,14 @@ namespace SAP.Connector.Rfc
 		/// Exprss and Test carry an empty AbapName, unlike the other fields; their position comes
 		/// only from Offset 37 and 38.
 		/// </summary>
-		[RfcFieldAttribute(AbapName = "", RfcType = (RFCTYPE)0, Length = 1, Offset = 37, Length2 = 2, Offset2 = 74)]
+		[RfcFieldAttribute(AbapName = "", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 1, Offset = 37, Length2 = 2, Offset2 = 74)]
 		public String Exprss
 		{
 			get { return _Exprss; }
 			set { _Exprss = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "", RfcType = (RFCTYPE)0, Length = 1, Offset = 38, Length2 = 2, Offset2 = 76)]
+		[RfcFieldAttribute(AbapName = "", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 1, Offset = 38, Length2 = 2, Offset2 = 76)]
 		public String Test
 		{
 			get { return _Test; }
@@ -127,56 +127,56 @@ namespace SAP.Connector.Rfc
 		/// Idoctyp, Cimtyp and Mestyp are 30 characters each here, so Mescod starts at 39 + 3 × 30
 		/// = 129.
 		/// </summary>
-		[RfcFieldAttribute(AbapName = "Idoctyp", RfcType = (RFCTYPE)0, Length = 30, Offset = 39, Length2 = 60, Offset2 = 78)]
+		[RfcFieldAttribute(AbapName = "Idoctyp", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 30, Offset = 39, Length2 = 60, Offset2 = 78)]
 		public String Idoctyp
 		{
 			get { return _Idoctyp; }
 			set { _Idoctyp = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Cimtyp", RfcType = (RFCTYPE)0, Length = 30, Offset = 69, Length2 = 60, Offset2 = 138)]
+		[RfcFieldAttribute(AbapName = "Cimtyp", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 30, Offset = 69, Length2 = 60, Offset2 = 138)]
 		public String Cimtyp
 		{
 			get { return _Cimtyp; }
 			set { _Cimtyp = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Mestyp", RfcType = (RFCTYPE)0, Length = 30, Offset = 99, Length2 = 60, Offset2 = 198)]
+		[RfcFieldAttribute(AbapName = "Mestyp", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 30, Offset = 99, Length2 = 60, Offset2 = 198)]
 		public String Mestyp
 		{
 			get { return _Mestyp; }
 			set { _Mestyp = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Mescod", RfcType = (RFCTYPE)0, Length = 3, Offset = 129, Length2 = 6, Offset2 = 258)]
+		[RfcFieldAttribute(AbapName = "Mescod", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 3, Offset = 129, Length2 = 6, Offset2 = 258)]
 		public String Mescod
 		{
 			get { return _Mescod; }
 			set { _Mescod = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Mesfct", RfcType = (RFCTYPE)0, Length = 3, Offset = 132, Length2 = 6, Offset2 = 264)]
+		[RfcFieldAttribute(AbapName = "Mesfct", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 3, Offset = 132, Length2 = 6, Offset2 = 264)]
 		public String Mesfct
 		{
 			get { return _Mesfct; }
 			set { _Mesfct = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Std", RfcType = (RFCTYPE)0, Length = 1, Offset = 135, Length2 = 2, Offset2 = 270)]
+		[RfcFieldAttribute(AbapName = "Std", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 1, Offset = 135, Length2 = 2, Offset2 = 270)]
 		public String Std
 		{
 			get { return _Std; }
 			set { _Std = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Stdvrs", RfcType = (RFCTYPE)0, Length = 6, Offset = 136, Length2 = 12, Offset2 = 272)]
+		[RfcFieldAttribute(AbapName = "Stdvrs", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 6, Offset = 136, Length2 = 12, Offset2 = 272)]
 		public String Stdvrs
 		{
 			get { return _Stdvrs; }
 			set { _Stdvrs = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Stdmes", RfcType = (RFCTYPE)0, Length = 6, Offset = 142, Length2 = 12, Offset2 = 284)]
+		[RfcFieldAttribute(AbapName = "Stdmes", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 6, Offset = 142, Length2 = 12, Offset2 = 284)]
 		public String Stdmes
 		{
 			get { return _Stdmes; }
@@ -186,84 +186,84 @@ namespace SAP.Connector.Rfc
 		/// <summary>
 		/// The sender block comes before the receiver block in this layout, the reverse of EDI_DC.
 		/// </summary>
-		[RfcFieldAttribute(AbapName = "Sndpor", RfcType = (RFCTYPE)0, Length = 10, Offset = 148, Length2 = 20, Offset2 = 296)]
+		[RfcFieldAttribute(AbapName = "Sndpor", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 10, Offset = 148, Length2 = 20, Offset2 = 296)]
 		public String Sndpor
 		{
 			get { return _Sndpor; }
 			set { _Sndpor = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Sndprt", RfcType = (RFCTYPE)0, Length = 2, Offset = 158, Length2 = 4, Offset2 = 316)]
+		[RfcFieldAttribute(AbapName = "Sndprt", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 2, Offset = 158, Length2 = 4, Offset2 = 316)]
 		public String Sndprt
 		{
 			get { return _Sndprt; }
 			set { _Sndprt = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Sndpfc", RfcType = (RFCTYPE)0, Length = 2, Offset = 160, Length2 = 4, Offset2 = 320)]
+		[RfcFieldAttribute(AbapName = "Sndpfc", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 2, Offset = 160, Length2 = 4, Offset2 = 320)]
 		public String Sndpfc
 		{
 			get { return _Sndpfc; }
 			set { _Sndpfc = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Sndprn", RfcType = (RFCTYPE)0, Length = 10, Offset = 162, Length2 = 20, Offset2 = 324)]
+		[RfcFieldAttribute(AbapName = "Sndprn", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 10, Offset = 162, Length2 = 20, Offset2 = 324)]
 		public String Sndprn
 		{
 			get { return _Sndprn; }
 			set { _Sndprn = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Sndsad", RfcType = (RFCTYPE)0, Length = 21, Offset = 172, Length2 = 42, Offset2 = 344)]
+		[RfcFieldAttribute(AbapName = "Sndsad", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 21, Offset = 172, Length2 = 42, Offset2 = 344)]
 		public String Sndsad
 		{
 			get { return _Sndsad; }
 			set { _Sndsad = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Sndlad", RfcType = (RFCTYPE)0, Length = 70, Offset = 193, Length2 = 140, Offset2 = 386)]
+		[RfcFieldAttribute(AbapName = "Sndlad", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 70, Offset = 193, Length2 = 140, Offset2 = 386)]
 		public String Sndlad
 		{
 			get { return _Sndlad; }
 			set { _Sndlad = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Rcvpor", RfcType = (RFCTYPE)0, Length = 10, Offset = 263, Length2 = 20, Offset2 = 526)]
+		[RfcFieldAttribute(AbapName = "Rcvpor", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 10, Offset = 263, Length2 = 20, Offset2 = 526)]
 		public String Rcvpor
 		{
 			get { return _Rcvpor; }
 			set { _Rcvpor = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Rcvprt", RfcType = (RFCTYPE)0, Length = 2, Offset = 273, Length2 = 4, Offset2 = 546)]
+		[RfcFieldAttribute(AbapName = "Rcvprt", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 2, Offset = 273, Length2 = 4, Offset2 = 546)]
 		public String Rcvprt
 		{
 			get { return _Rcvprt; }
 			set { _Rcvprt = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Rcvpfc", RfcType = (RFCTYPE)0, Length = 2, Offset = 275, Length2 = 4, Offset2 = 550)]
+		[RfcFieldAttribute(AbapName = "Rcvpfc", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 2, Offset = 275, Length2 = 4, Offset2 = 550)]
 		public String Rcvpfc
 		{
 			get { return _Rcvpfc; }
 			set { _Rcvpfc = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Rcvprn", RfcType = (RFCTYPE)0, Length = 10, Offset = 277, Length2 = 20, Offset2 = 554)]
+		[RfcFieldAttribute(AbapName = "Rcvprn", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 10, Offset = 277, Length2 = 20, Offset2 = 554)]
 		public String Rcvprn
 		{
 			get { return _Rcvprn; }
 			set { _Rcvprn = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Rcvsad", RfcType = (RFCTYPE)0, Length = 21, Offset = 287, Length2 = 42, Offset2 = 574)]
+		[RfcFieldAttribute(AbapName = "Rcvsad", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 21, Offset = 287, Length2 = 42, Offset2 = 574)]
 		public String Rcvsad
 		{
 			get { return _Rcvsad; }
 			set { _Rcvsad = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Rcvlad", RfcType = (RFCTYPE)0, Length = 70, Offset = 308, Length2 = 140, Offset2 = 616)]
+		[RfcFieldAttribute(AbapName = "Rcvlad", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 70, Offset = 308, Length2 = 140, Offset2 = 616)]
 		public String Rcvlad
 		{
 			get { return _Rcvlad; }
@@ -274,42 +274,42 @@ namespace SAP.Connector.Rfc
 		/// <summary>
 		/// Rcvlad ends at 308 + 70 = 378, where Credat starts.
 		/// </summary>
-		[RfcFieldAttribute(AbapName = "Credat", RfcType = (RFCTYPE)0, Length = 8, Offset = 378, Length2 = 16, Offset2 = 756)]
+		[RfcFieldAttribute(AbapName = "Credat", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 8, Offset = 378, Length2 = 16, Offset2 = 756)]
 		public String Credat
 		{
 			get { return _Credat; }
 			set { _Credat = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Cretim", RfcType = (RFCTYPE)0, Length = 6, Offset = 386, Length2 = 12, Offset2 = 772)]
+		[RfcFieldAttribute(AbapName = "Cretim", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 6, Offset = 386, Length2 = 12, Offset2 = 772)]
 		public String Cretim
 		{
 			get { return _Cretim; }
 			set { _Cretim = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Refint", RfcType = (RFCTYPE)0, Length = 14, Offset = 392, Length2 = 28, Offset2 = 784)]
+		[RfcFieldAttribute(AbapName = "Refint", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 14, Offset = 392, Length2 = 28, Offset2 = 784)]
 		public String Refint
 		{
 			get { return _Refint; }
 			set { _Refint = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Refgrp", RfcType = (RFCTYPE)0, Length = 14, Offset = 406, Length2 = 28, Offset2 = 812)]
+		[RfcFieldAttribute(AbapName = "Refgrp", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 14, Offset = 406, Length2 = 28, Offset2 = 812)]
 		public String Refgrp
 		{
 			get { return _Refgrp; }
 			set { _Refgrp = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Refmes", RfcType = (RFCTYPE)0, Length = 14, Offset = 420, Length2 = 28, Offset2 = 840)]
+		[RfcFieldAttribute(AbapName = "Refmes", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 14, Offset = 420, Length2 = 28, Offset2 = 840)]
 		public String Refmes
 		{
 			get { return _Refmes; }
 			set { _Refmes = value; }
 		}
 
-		[RfcFieldAttribute(AbapName = "Arckey", RfcType = (RFCTYPE)0, Length = 70, Offset = 434, Length2 = 140, Offset2 = 868)]
+		[RfcFieldAttribute(AbapName = "Arckey", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 70, Offset = 434, Length2 = 140, Offset2 = 868)]
 		public String Arckey
 		{
 			get { return _Arckey; }
@@ -320,7 +320,7 @@ namespace SAP.Connector.Rfc
 		/// The last field; 504 + 20 = 524 matches the structure Length, and 1008 + 40 = 1048
 		/// matches Length2.
 		/// </summary>
-		[RfcFieldAttribute(AbapName = "Serial", RfcType = (RFCTYPE)0, Length = 20, Offset = 504, Length2 = 40, Offset2 = 1008)]
+		[RfcFieldAttribute(AbapName = "Serial", RfcType = RFCTYPE.RFCTYPE_CHAR, Length = 20, Offset = 504, Length2 = 40, Offset2 = 1008)]
 		public String Serial
 		{
 			get { return _Serial; }

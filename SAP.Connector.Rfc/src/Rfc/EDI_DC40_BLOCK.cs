@@ -18,7 +18,7 @@ namespace SAP.Connector.Rfc
 		/// Lengths 524 and 1048 must match the structure size above; the field starts at offset 0
 		/// in both encodings.
 		/// </summary>
-		[RfcFieldAttribute ("BLOCK", (RFCTYPE)0, 524, 1048, 0, 0, 0)]
+		[RfcFieldAttribute ("BLOCK", RFCTYPE.RFCTYPE_CHAR, 524, 1048, 0, 0, 0)]
 		public String Block
 		{
 			get { return _Block; }

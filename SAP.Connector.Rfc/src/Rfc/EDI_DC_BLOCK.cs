@@ -18,7 +18,7 @@ namespace SAP.Connector.Rfc
 		/// Positional arguments give name, type, 464 and 928 lengths and zero offsets; both lengths
 		/// must match the structure size above.
 		/// </summary>
-		[RfcFieldAttribute ("BLOCK", (RFCTYPE)0, 464, 928, 0, 0, 0)]
+		[RfcFieldAttribute ("BLOCK", RFCTYPE.RFCTYPE_CHAR, 464, 928, 0, 0, 0)]
 		public String Block
 		{
 			get { return _Block; }

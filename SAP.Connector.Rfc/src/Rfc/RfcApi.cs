@@ -128,7 +128,7 @@ namespace SAP.Connector.Rfc
 		/// </summary>
 		[DllImport( "librfc32.dll", CharSet = CharSet.Ansi, EntryPoint = "RfcCallReceiveEx")]
 		[SuppressUnmanagedCodeSecurity]
-		internal static extern int RfcCallReceiveEx( int handle, [MarshalAs(UnmanagedType.LPStr)] string function, [In][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] RFC_PARAMETER[] exporting, [In, Out][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] RFC_PARAMETER[] importing, [In, Out][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] RFC_PARAMETER[] changinging, [In, Out][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] RFC_TABLE[] tables, out IntPtr exception);
+		internal static extern int RfcCallReceiveEx( int handle, [MarshalAs(UnmanagedType.LPStr)] string function, [In][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] RFC_PARAMETER[] exporting, [In, Out][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] RFC_PARAMETER[] importing, [In, Out][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] RFC_PARAMETER[] changing, [In, Out][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] RFC_TABLE[] tables, out IntPtr exception);
 		/// <summary>
 		/// Tid points to a transaction ID buffer such as the one built by RfcTIDUtil.CreateNewTid;
 		/// the same ID must be reused when the call is repeated.

@@ -88,14 +88,12 @@ namespace SAP.Connector.Rfc
             // through the same connection wait here instead of interleaving on the handle.
             lock (conn)
             {
-                PerformanceData Pfd = conn.performanceData;
-
                 // A zero handle means not yet open. The connection is opened on demand, and the
                 // statistics restart, so the totals cover only the current session.
                 if (conn.hRfc == 0)
                 {
                     conn.RfcOpen();
-                    Pfd.Clear();
+                    conn.performanceData.Clear();
                 }
 
                 MethodInfo m = null;
@@ -145,7 +143,7 @@ namespace SAP.Connector.Rfc
                         server.Connection = conn;
                         // The callback server reuses the open connection and its handle, so the
                         // callback runs on the same session as the outstanding call.
-                        callRecRc = (RFC_RC)server.NetInvoke(conn.hRfc, null);
+                        callRecRc = server.NetInvoke(conn.hRfc, null);
                     }
                     else
                     {
@@ -268,13 +266,13 @@ namespace SAP.Connector.Rfc
                 }
             }
 
-            RfcInvokeDelegate ftpDelegate = new RfcInvokeDelegate(this.RfcInvoke);
+            RfcInvokeDelegate invokeDelegate = new RfcInvokeDelegate(this.RfcInvoke);
             // Entries are keyed by the IAsyncResult and removed in EndRfcInvoke. A call that is
             // never ended leaves its entry, and the Control it references, in this table. The
             // entry is stored under the table's lock before a callback's EndRfcInvoke can look.
             lock (controlCallers)
             {
-                ar = ftpDelegate.BeginInvoke(proxy, method, methodParamsIn, callback, asyncState);
+                ar = invokeDelegate.BeginInvoke(proxy, method, methodParamsIn, callback, asyncState);
                 if (c != null) controlCallers[ar] = c;
             }
 
@@ -338,13 +336,11 @@ namespace SAP.Connector.Rfc
 
             lock (conn)
             {
-                PerformanceData Pfd = conn.performanceData;
-
                 if (conn.hRfc == 0)
                 {
                     // Opened on demand like RfcInvoke, and the statistics are reset on open.
                     conn.Open();
-                    Pfd.Clear();
+                    conn.performanceData.Clear();
                 }
 
                 MethodInfo m = null;
@@ -432,12 +428,10 @@ namespace SAP.Connector.Rfc
 
             lock (conn)
             {
-                PerformanceData Pfd = conn.performanceData;
-
                 if (conn.hRfc == 0)
                 {
                     conn.Open();
-                    Pfd.Clear();
+                    conn.performanceData.Clear();
                 }
 
                 MethodInfo m = null;
@@ -885,16 +879,16 @@ namespace SAP.Connector.Rfc
         /// the list. Scalars add their length. Tables add rows times row length, for example 10
         /// rows of 50 bytes count as 500.
         /// </summary>
-        internal static int GetBytesSentOrReceived(RFC_PARAMETER[] parammeters, RFC_TABLE[] tables)
+        internal static int GetBytesSentOrReceived(RFC_PARAMETER[] parameters, RFC_TABLE[] tables)
         {
             int retVal = 0;
 
             /* size of parameters */
-            for (int i = 0; i < parammeters.Length; i++)
+            for (int i = 0; i < parameters.Length; i++)
             {
-                if (parammeters[i].nlen == 0) break;
+                if (parameters[i].nlen == 0) break;
 
-                retVal += parammeters[i].leng;
+                retVal += parameters[i].leng;
             }
 
             /* size of tables. loop over  */

@@ -46,8 +46,7 @@ namespace SAP.Connector.Rfc
 						
 					case RFCTYPE.DATE:
 						
-						string valDATE = encoding.GetString(src, offset, len);
-						return (Object)valDATE;
+						return encoding.GetString(src, offset, len);
 						
 					case RFCTYPE.BCD:
 						// BCD packs two digits per byte, so len bytes give up to len*2 digits plus
@@ -71,13 +70,12 @@ namespace SAP.Connector.Rfc
 						return Decimal.Parse(bcdVal.ToString(),provider);
 						
 					case RFCTYPE.TIME:
-						string valTIME = encoding.GetString(src, offset, len);
-						return (Object)valTIME;
+						return encoding.GetString(src, offset, len);
 						
 					case RFCTYPE.BYTE:
 						byte[] valBYTE = new byte[len];
 					    Array.Copy(src, offset, valBYTE, 0, len);
-						return (Object)valBYTE;
+						return valBYTE;
 						
 					case RFCTYPE.NUM:
 						string valNUM = encoding.GetString(src, offset, len);
@@ -114,7 +112,7 @@ namespace SAP.Connector.Rfc
 						}
 						
 					case RFCTYPE.INT1: 
-						return (Object)src[offset];
+						return src[offset];
 				}
 				return null;
 			}
@@ -180,11 +178,11 @@ namespace SAP.Connector.Rfc
 						unsafe
 						{
 							
-							fixed (byte* pSrc = &dest[offset])
+							fixed (byte* pDest = &dest[offset])
 							{
 								// The conversion reports a nonzero result when the decimal does
 								// not fit in len bytes, which is raised as a length error.
-								int result = RfcApi.RfcConvertCharToBcd(strValue, strValue.Length, ref preDecimals, new IntPtr((void*)pSrc), len);
+								int result = RfcApi.RfcConvertCharToBcd(strValue, strValue.Length, ref preDecimals, new IntPtr((void*)pDest), len);
 								if(result != 0)
 								{
 									string errMsg = "value "+strValue + " exceeds maximum allowable length.";
@@ -223,9 +221,9 @@ namespace SAP.Connector.Rfc
 						}
 						unsafe
 						{
-							fixed (byte* pSrc = &dest[offset])
+							fixed (byte* pDest = &dest[offset])
 							{
-								*((double*)pSrc) = (double)src;
+								*((double*)pDest) = (double)src;
 							}
 						}
 						break;
@@ -236,9 +234,9 @@ namespace SAP.Connector.Rfc
 						}
 						unsafe
 						{
-							fixed (byte* pSrc = &dest[offset])
+							fixed (byte* pDest = &dest[offset])
 							{
-								*((int*)pSrc) = (int)src;
+								*((int*)pDest) = (int)src;
 							}
 						}
 						break;
@@ -249,9 +247,9 @@ namespace SAP.Connector.Rfc
 						}
 						unsafe
 						{
-							fixed (byte* pSrc = &dest[offset])
+							fixed (byte* pDest = &dest[offset])
 							{
-								*((Int16*)pSrc) = (Int16)src;
+								*((Int16*)pDest) = (Int16)src;
 							}
 						}
 						break;
@@ -307,8 +305,7 @@ namespace SAP.Connector.Rfc
 					{
 						byte[] result = new byte[len];
 						Marshal.Copy(src, result, 0, len);
-						string temp = encoding.GetString(result);
-						return (Object)temp;
+						return encoding.GetString(result);
 					}
 					case RFCTYPE.BCD :
 					{
@@ -324,14 +321,13 @@ namespace SAP.Connector.Rfc
 					{
 						byte[] result = new byte[len];
 						Marshal.Copy(src, result, 0, len);
-						string temp = encoding.GetString(result);
-						return (Object)temp;
+						return encoding.GetString(result);
 					}
 					case RFCTYPE.BYTE:
 					{
 						byte[] result = new byte[len];
 						Marshal.Copy(src, result, 0, len);
-						return (Object)result;
+						return result;
 					}
 					case RFCTYPE.TABLE:
 						return null;
@@ -347,28 +343,28 @@ namespace SAP.Connector.Rfc
 					{
 						unsafe
 						{
-							return (Object)(*((double*) src.ToPointer()));
+							return (*((double*) src.ToPointer()));
 						}
 					}
 					case RFCTYPE.INT:
 					{
 						unsafe
 						{
-							return (Object)(*((int*)src.ToPointer()));
+							return (*((int*)src.ToPointer()));
 						}
 					}
 					case RFCTYPE.INT2:
 					{
 						unsafe
 						{
-							return (Object)(*((Int16*)src.ToPointer()));
+							return (*((Int16*)src.ToPointer()));
 						}
 					}
 					case RFCTYPE.INT1:
 					{
 						unsafe
 						{
-							return (Object)(*((byte*)src.ToPointer()));
+							return (*((byte*)src.ToPointer()));
 						}
 					}
 					case RFCTYPE.XMLDATA: /* varying conversion out of SAP */
@@ -406,7 +402,7 @@ namespace SAP.Connector.Rfc
 						// The stream is rewound because both loading and transforming leave it at
 						// the end.
 						strmResult.Seek(0, System.IO.SeekOrigin.Begin);
-						return (Object)serializer.Deserialize(strmResult);
+						return serializer.Deserialize(strmResult);
 					}
 					case RFCTYPE.STRING:  /* varying conversion out of SAP */
 					{
@@ -419,7 +415,7 @@ namespace SAP.Connector.Rfc
 						if (conn.utf8Encoding == null) conn.utf8Encoding = (UTF8Encoding)Encoding.UTF8;
 						byte[] result = new byte[len];
 						Marshal.Copy(pByte, result, 0, len);
-						return (Object)conn.utf8Encoding.GetString(result);
+						return conn.utf8Encoding.GetString(result);
 					}
 					case RFCTYPE.XSTRING: /* 'external pointer conversion */
 					{
@@ -432,7 +428,7 @@ namespace SAP.Connector.Rfc
 							len = xstr.length;
 							Marshal.Copy(xstr.content, result, 0, xstr.length);
 						}
-						return (Object)result;
+						return result;
 						
 					}
 				}
@@ -626,35 +622,35 @@ namespace SAP.Connector.Rfc
 		{
 			// Serializers are cached per parameter name and type, since the root element name
 			// differs per parameter.
-			XmlSerializer m = (XmlSerializer)_xmlSerializers[rfcParamName + t.FullName]; 
-			if ( null == m ) 
+			XmlSerializer serializer = (XmlSerializer)_xmlSerializers[rfcParamName + t.FullName]; 
+			if ( null == serializer ) 
 			{
 				// Creation is serialized under the cache's lock, the one writer the shared table
 				// allows.
 				lock(_xmlSerializers)
 				{
-					m = (XmlSerializer)_xmlSerializers[rfcParamName + t.FullName]; 
-					if ( null == m ) 
+					serializer = (XmlSerializer)_xmlSerializers[rfcParamName + t.FullName]; 
+					if ( null == serializer ) 
 					{
 						XmlRootAttribute root = new XmlRootAttribute();
 						root.ElementName = rfcParamName;
-						m = new XmlSerializer(t, root);
-						_xmlSerializers[rfcParamName + t.FullName] = m;
+						serializer = new XmlSerializer(t, root);
+						_xmlSerializers[rfcParamName + t.FullName] = serializer;
 					}
 				}
 			}
-			return m;
+			return serializer;
 		}
 		
 
 		private static string ValidateRfcDateTime(string src,RFCTYPE type){
 
-			bool lType = (type == RFCTYPE.DATE);
+			bool isDate = (type == RFCTYPE.DATE);
 			// DATE is 8 digits and TIME is 6; empty input becomes all zeros of that width.
-			int maxLength = (lType)?8:6;
+			int maxLength = (isDate)?8:6;
 
 			if(src==null || src.Length < 1){
-				if(!lType){
+				if(!isDate){
 					return "000000";					
 				}else{
 					return "00000000";
@@ -692,8 +688,7 @@ namespace SAP.Connector.Rfc
 			else
 			{
 				src= src.Trim();
-				char[] charScr = src.ToCharArray();
-				foreach(char c in charScr){
+				foreach(char c in src){
 					if(!Char.IsDigit(c)){
 						throw new RfcMarshalException("Value of type RFCTYPE_NUM contains non-digital character.");
 					}

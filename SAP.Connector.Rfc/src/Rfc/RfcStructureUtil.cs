@@ -270,12 +270,12 @@ namespace SAP.Connector.Rfc
                 return itab;
 
             PropertyInfo[] properties = RfcStructureUtil.GetTypeProperties(ElementType);
-            foreach (object mylist in ilist)
+            foreach (object item in ilist)
             {
                 IntPtr ptBuf = new IntPtr(RfcApi.ItAppLine(itab));
                 // A fresh buffer is allocated for each row here, unlike the array path.
                 byte[] buf = new byte[structInfo.length * 2 + 2];
-                RfcStructureUtil.ToRfcStructure(mylist, buf, ElementType, conn.CodepageEncoding, conn.IsPartnerUnicodeSystem, properties, structInfo);
+                RfcStructureUtil.ToRfcStructure(item, buf, ElementType, conn.CodepageEncoding, conn.IsPartnerUnicodeSystem, properties, structInfo);
                 System.Runtime.InteropServices.Marshal.Copy(buf, 0, ptBuf, structInfo.length);
             }
 
@@ -387,7 +387,7 @@ namespace SAP.Connector.Rfc
                     if (propinfos[i].PropertyType.BaseType == typeof(SAPStructure))
                     {
                         PropertyInfo[] innerpropinfos = RfcStructureUtil.GetTypeProperties(propinfos[i].PropertyType);
-                        object objField = RfcFieldsToNetSubSructure(src, propinfos[i].PropertyType, encoding, innerpropinfos, rfcelements, ref eleIndex);
+                        object objField = RfcFieldsToNetSubStructure(src, propinfos[i].PropertyType, encoding, innerpropinfos, rfcelements, ref eleIndex);
                         propinfos[i].SetValue(destObj, objField, null);
                     }
                     else
@@ -403,7 +403,7 @@ namespace SAP.Connector.Rfc
             return destObj;
         }
 
-        internal static object RfcFieldsToNetSubSructure(byte[] src, Type t, Encoding encoding, PropertyInfo[] propinfos, RFC_TYPE_ELEMENT[] rfcelms, ref int j)
+        internal static object RfcFieldsToNetSubStructure(byte[] src, Type t, Encoding encoding, PropertyInfo[] propinfos, RFC_TYPE_ELEMENT[] rfcelms, ref int j)
         {
             object objInner = Activator.CreateInstance(t);
 
@@ -414,7 +414,7 @@ namespace SAP.Connector.Rfc
                     PropertyInfo[] innerpropinfos = RfcStructureUtil.GetTypeProperties(propinfos[i].PropertyType);
                     // The shared index j is passed by reference so every nesting level consumes
                     // consecutive flat elements.
-                    object objField = RfcFieldsToNetSubSructure(src, propinfos[i].PropertyType, encoding, innerpropinfos, rfcelms, ref j); // recursion
+                    object objField = RfcFieldsToNetSubStructure(src, propinfos[i].PropertyType, encoding, innerpropinfos, rfcelms, ref j); // recursion
                     propinfos[i].SetValue(objInner, objField, null);
                 }
                 else
