@@ -103,7 +103,7 @@ namespace SAP.Connector {
             string codepage, string connString)
         {
             string format = "";
-            char[] invalidChars = new char[]{' ', ',', '"'};
+            char[] quotedChars = new char[]{' ', ',', '"'};
             if (programId.Length == 0)
             {
                 this.connString = connString;
@@ -113,7 +113,7 @@ namespace SAP.Connector {
                 // A programId holding a space, comma or double quote is wrapped in quotes. For
                 // example "MY PROG", gateway host "h" and service "sapgw00" give -a"MY PROG" -gh
                 // -xsapgw00.
-                if (programId.IndexOfAny(invalidChars) != -1)
+                if (programId.IndexOfAny(quotedChars) != -1)
                     format = "-a\"{0}\" -g{1} -x{2}";
                 else
                     format = "-a{0} -g{1} -x{2}";
@@ -340,38 +340,23 @@ namespace SAP.Connector {
         /// Never returns normally. It logs the message, then throws the exception subtype that
         /// matches the error group; unknown groups get the base RfcException.
         /// </summary>
-        internal static void ThrowRfcException(RFC_ERROR_INFO_EX rfcerrInfo, System.Text.Encoding encoding, string languangeCode)
+        internal static void ThrowRfcException(RFC_ERROR_INFO_EX rfcerrInfo, System.Text.Encoding encoding, string languageCode)
         {
-            string message = rfcerrInfo.GetErrorMessage(encoding, languangeCode);
+            string message = rfcerrInfo.GetErrorMessage(encoding, languageCode);
             NCoTrace.WriteError(message);
             
             switch (rfcerrInfo.group)
             {
                 case RFC_ERROR_GROUP.RFC_ERROR_LOGON_FAILURE:
-                    {
-                        RfcLogonException e = new RfcLogonException(rfcerrInfo.key, message);
-                        throw e;
-                    }
+                    throw new RfcLogonException(rfcerrInfo.key, message);
                 case RFC_ERROR_GROUP.RFC_ERROR_COMMUNICATION:
-                    {
-                        RfcCommunicationException e = new RfcCommunicationException(rfcerrInfo.key, message);
-                        throw e;
-                    }
+                    throw new RfcCommunicationException(rfcerrInfo.key, message);
                 case RFC_ERROR_GROUP.RFC_ERROR_SYSTEM_FAILURE:
-                    {
-                        RfcSystemException e = new RfcSystemException(rfcerrInfo.key, message);
-                        throw e;
-                    }
+                    throw new RfcSystemException(rfcerrInfo.key, message);
                 case RFC_ERROR_GROUP.RFC_ERROR_ABAP_EXCEPTION:
-                    {
-                        RfcAbapException e = new RfcAbapException(rfcerrInfo.key, message);
-                        throw e;
-                    }
+                    throw new RfcAbapException(rfcerrInfo.key, message);
                 default:
-                    {
-                        RfcException e = new RfcException(rfcerrInfo.group, rfcerrInfo.key, message);
-                        throw e;
-                    }
+                    throw new RfcException(rfcerrInfo.group, rfcerrInfo.key, message);
             }
         }
 

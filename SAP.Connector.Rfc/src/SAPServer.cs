@@ -87,13 +87,13 @@ namespace SAP.Connector
 						// Names containing a space are quoted so the list separator cannot split
 						// them. For example, allowed programs "a" and "b c" give the string a;"b
 						// c".
-						bool found = (program.Name.IndexOf(' ')>-1);
+						bool hasSpace = (program.Name.IndexOf(' ')>-1);
 						// Every entry after the first is preceded by a separator.
 						if(setting.Length>0)
 						{
 							setting += ";";
 						}
-						if(found)
+						if(hasSpace)
 						{
 							setting += "\"" + program.Name + "\"";
 						}
@@ -947,8 +947,7 @@ namespace SAP.Connector
 						RFC_ERROR_INFO_EX errorInfo = new RFC_ERROR_INFO_EX();
 						RfcApi.RfcLastErrorEx(errorInfo);
 
-						RfcException error = new RfcException(errorInfo.group, errorInfo.key, errorInfo.GetErrorMessage(null,null));
-						throw error;
+						throw new RfcException(errorInfo.group, errorInfo.key, errorInfo.GetErrorMessage(null,null));
 					}
 				}
 				//
@@ -1021,8 +1020,7 @@ namespace SAP.Connector
 					RFC_ERROR_INFO_EX errorInfo = new RFC_ERROR_INFO_EX();
 					RfcApi.RfcLastErrorEx(errorInfo);
 
-					RfcException error = new RfcException(errorInfo.group, errorInfo.key, errorInfo.GetErrorMessage(null, null));
-					throw error;
+					throw new RfcException(errorInfo.group, errorInfo.key, errorInfo.GetErrorMessage(null, null));
 				}
 			}
 			catch (System.Reflection.TargetInvocationException targetError)

@@ -134,7 +134,7 @@ namespace SAP.Connector
             if (server == null) return;
 
             server.Stop();
-            Remove((IComponent)server);
+            Remove(server);
         }
 
         ///<summary>
@@ -147,7 +147,7 @@ namespace SAP.Connector
                 foreach (SAPServer server in Components)
                 {
                     server.Stop();
-                    Remove((IComponent)server);
+                    Remove(server);
                 }
             }
         }

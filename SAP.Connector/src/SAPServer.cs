@@ -7,7 +7,7 @@ using System.Reflection;
 namespace SAP.Connector
 {
 	/// <summary>
-	/// Resolves the remote-call types by name at runtime and caches each type after the first
+	/// Resolves the SAP.Connector.Rfc types by name at runtime and caches each type after the first
 	/// lookup.
 	/// </summary>
 	internal class RfcConnectorLoader
