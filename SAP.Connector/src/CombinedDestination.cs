@@ -55,8 +55,7 @@ namespace SAP.Connector
             public DestinationTypeListConverter()
                 : base()
             {
-                Assembly myAssembly = typeof(SAPClient).Assembly;
-                Type[] types = myAssembly.GetExportedTypes();
+                Type[] types = typeof(SAPClient).Assembly.GetExportedTypes();
                 foreach (Type t in types)
                 {
                     // Classes with no Description attribute are left out, so they cannot be chosen
@@ -192,14 +191,13 @@ namespace SAP.Connector
                 // Clears the cached descriptors before the new destination exists, so the next
                 // GetProperties reads the new type's properties.
                 DestinationTypeChanged();
-                Type type = value;
                 // A null type, for example an unknown description from the converter, keeps the
                 // current destination.
-                if (type != null)
+                if (value != null)
                 {
                     // The chosen type needs a public parameterless constructor and must implement
                     // IDestination.
-                    destination = (IDestination)Activator.CreateInstance(type);
+                    destination = (IDestination)Activator.CreateInstance(value);
                 }
             }
         }
@@ -216,7 +214,7 @@ namespace SAP.Connector
             allProps = null;
         }
 
-        #region SES
+        #region Constructor
 
         public CombinedDestination() : base()
         {
@@ -311,7 +309,7 @@ namespace SAP.Connector
 
         #endregion
 
-        #region ISerialization
+        #region ISerializable
 
         /// <summary>
         /// Constructor for class CombinedDestination
@@ -322,12 +320,12 @@ namespace SAP.Connector
             // The type is stored under "DestinationType" by its converter's string form (the
             // Description text), so it must be turned back into a Type before any other entry can
             // find its descriptor.
-            string destinationHolderTypeName = info.GetString("DestinationType");
+            string destinationTypeName = info.GetString("DestinationType");
             TypeConverter tc=TypeDescriptor.GetProperties(this)["DestinationType"].Converter;
             // Setting the type first clears the cached descriptors and creates the destination
             // that the stored settings below are written into; reading them before this would
             // target the default destination.
-            DestinationType=(Type)tc.ConvertFromString(destinationHolderTypeName);
+            DestinationType=(Type)tc.ConvertFromString(destinationTypeName);
             // Built after the type is set, so the child descriptors come from the restored
             // destination, not the default one.
             PropertyDescriptorCollection allProps = ((ICustomTypeDescriptor)this).GetProperties();
@@ -365,14 +363,13 @@ namespace SAP.Connector
                     // Non-string values go through the property's converter; DestinationType is
                     // stored here as its Description text.
                     if (typeof (string) == val.GetType())
-                        info.AddValue(pd.Name, (string) val);
+                        info.AddValue(pd.Name, val);
                     else
                     {
                         TypeConverter c = pd.Converter;
                         if (c != null)
                         {
-                            string sval = c.ConvertToString(val);
-                            info.AddValue(pd.Name, sval);
+                            info.AddValue(pd.Name, c.ConvertToString(val));
                         }
                     }
                 }

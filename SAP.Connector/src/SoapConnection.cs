@@ -200,9 +200,7 @@ namespace SAP.Connector
             // must be non-empty before new credentials are attached.
             if (client.Credentials == null && uriBuilder.UserName.Length > 0 && uriBuilder.Password.Length > 0)
             {
-                ICredentials credentials = new
-                    NetworkCredential(uriBuilder.UserName, uriBuilder.Password);
-                client.Credentials = credentials;
+                client.Credentials = new NetworkCredential(uriBuilder.UserName, uriBuilder.Password);
             }
 
             // Sends the credentials with the first request instead of waiting for a challenge.
@@ -223,11 +221,11 @@ namespace SAP.Connector
                     return;
                 if (queryString[0] == '?')
                     queryString = queryString.Substring(1);
-                foreach (string str in queryString.Split(new char[1] { '&' }))
+                foreach (string pair in queryString.Split(new char[1] { '&' }))
                 {
-                    string[] strArray = str.Split(new char[1] { '=' });
-                    if (strArray.Length == 2)
-                        this.Add(strArray[0], strArray[1]);
+                    string[] keyAndValue = pair.Split(new char[1] { '=' });
+                    if (keyAndValue.Length == 2)
+                        this.Add(keyAndValue[0], keyAndValue[1]);
                 }
             }
 
@@ -240,7 +238,7 @@ namespace SAP.Connector
                 if (this.Count == 0)
                     return "";
                 StringBuilder stringBuilder = new StringBuilder();
-                foreach (System.Collections.DictionaryEntry dictionaryEntry in (StringDictionary)this)
+                foreach (System.Collections.DictionaryEntry dictionaryEntry in this)
                     stringBuilder.AppendFormat("{0}={1}&", dictionaryEntry.Key, dictionaryEntry.Value);
                 // Drops the trailing '&'; for example, {a=1, b=2} gives "a=1&b=2".
                 stringBuilder.Remove(stringBuilder.Length - 1, 1);

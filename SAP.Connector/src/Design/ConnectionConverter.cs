@@ -17,13 +17,13 @@ namespace SAP.Connector.Design
 
         public ConnectionConverter() : base(typeof(IDestination)) { }
 
-        DesignTimeConnection GetLoginConnection(ITypeDescriptorContext Context)
+        DesignTimeConnection GetLoginConnection(ITypeDescriptorContext context)
         {
             // Only a sited component can reach the designer host, and only when the root being
             // designed is a Page is the login-page choice offered.
-            if (Context.Instance != null && Context.Instance is IComponent && ((IComponent)Context.Instance).Site != null)
+            if (context.Instance != null && context.Instance is IComponent && ((IComponent)context.Instance).Site != null)
             {
-                IDesignerHost dh = (IDesignerHost)((IComponent)Context.Instance).Site.GetService(typeof(IDesignerHost));
+                IDesignerHost dh = (IDesignerHost)((IComponent)context.Instance).Site.GetService(typeof(IDesignerHost));
                 Page page = dh.RootComponent as Page;
                 if (page != null)
                 {
@@ -55,25 +55,25 @@ namespace SAP.Connector.Design
 
         public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
         {
-            StandardValuesCollection removed = base.GetStandardValues(context);
+            StandardValuesCollection baseValues = base.GetStandardValues(context);
             DesignTimeConnection dtc = GetLoginConnection(context);
 
             // One extra slot is kept at the end for the login-page entry only when a Page root
             // exists.
-            object[] values = new object[removed.Count + ((dtc == null) ? 0 : 1)];
-            for (int i = 0; i < removed.Count; i++)
+            object[] values = new object[baseValues.Count + ((dtc == null) ? 0 : 1)];
+            for (int i = 0; i < baseValues.Count; i++)
             {
                 // Destination components are wrapped so the converter can display and serialise
                 // them through DesignTimeConnection; other values, such as the null entry, pass
                 // through unchanged.
-                IDestination spri = removed[i] as IDestination;
-                if (spri != null)
+                IDestination dest = baseValues[i] as IDestination;
+                if (dest != null)
                 {
-                    values[i] = new DestinationDesignTimeConnection(spri);
+                    values[i] = new DestinationDesignTimeConnection(dest);
                 }
                 else
                 {
-                    values[i] = removed[i];
+                    values[i] = baseValues[i];
                 }
             }
             if (dtc != null)
