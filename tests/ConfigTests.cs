@@ -35,11 +35,6 @@ namespace SAP.Connector.Tests
             Assert.Null(config.GetDestinationByName("PROD"));
         }
 
-        /// <summary>
-        /// Runs in a new application domain, as at an application's start: under Mono the first
-        /// web service proxy of a domain replaces its configuration system, after which the
-        /// application's configuration file is no longer read.
-        /// </summary>
         class DesignSite : System.ComponentModel.ISite
         {
             public System.ComponentModel.IComponent Component { get; set; }
@@ -49,6 +44,11 @@ namespace SAP.Connector.Tests
             public object GetService(Type serviceType) { return null; }
         }
 
+        /// <summary>
+        /// Runs in a new application domain, as at an application's start: under Mono the first
+        /// web service proxy of a domain replaces its configuration system, after which the
+        /// application's configuration file is no longer read.
+        /// </summary>
         static void InFreshDomain()
         {
             // A component in design mode, where no designer configuration processor is present.

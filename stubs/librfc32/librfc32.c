@@ -70,7 +70,7 @@ static const char *group_key(int g)
     static const char *k[] = { "RFC_ERROR_PROGRAM", "RFC_ERROR_COMMUNICATION", "RFC_ERROR_LOGON_FAILURE",
         "RFC_ERROR_SYSTEM_FAILURE", "RFC_ERROR_APPLICATION_EXCEPTION", "RFC_ERROR_RESOURCE",
         "RFC_ERROR_PROTOCOL", "RFC_ERROR_INTERNAL", "RFC_ERROR_CANCELLED", "RFC_ERROR_BUSY" };
-    return (g >= 101 && g <= 110) ? k[g - 101] : "RFC_ERROR";
+    return (g >= E_PROGRAM && g <= E_BUSY) ? k[g - E_PROGRAM] : "RFC_ERROR";
 }
 
 static int set_err(int rc, int group, const char *key, const char *fmt, ...)
@@ -1167,9 +1167,9 @@ static int open_conn(const char *host, int port, int kind, kv_t *kv, int n)
         b_cstr(&b, kv[i].v);
     }
     uint8_t *f = NULL;
-    size_t fn;
-    if (send_msg(&tmp, &b) || recv_msg(&tmp, &f, &fn)) { if (!tmp.dead) close(fd); return 0; }
-    rd_t r = { f + 1, f + fn, 0 };
+    size_t flen;
+    if (send_msg(&tmp, &b) || recv_msg(&tmp, &f, &flen)) { if (!tmp.dead) close(fd); return 0; }
+    rd_t r = { f + 1, f + flen, 0 };
     if (f[0] != 'A') {
         char key[33], msg[513];
         int g = f[0] == 'X' ? (int)r_u32(&r) : E_PROTOCOL;
