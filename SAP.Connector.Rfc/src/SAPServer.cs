@@ -28,7 +28,7 @@ namespace SAP.Connector
 		private static Hashtable _methodRfcAttributes = new Hashtable(10);
 		private static Hashtable _parameterRfcAttributes = new Hashtable(10);
 		private static Hashtable _serverInstances = new Hashtable(10);
-		private static RfcApi.RFC_ONCALL netInvoke = null;
+		private static RfcApi.RFC_ONCALL onCallDelegate = null;
 		private static RfcApi.RFC_ON_CHECK_TID onCheckTIDDelegate = null;
 		private static RfcApi.RFC_ON_COMMIT onCommitDelegate = null;
 		private static RfcApi.RFC_ON_ROLLBACK onRollbackDelegate = null;
@@ -181,13 +181,13 @@ namespace SAP.Connector
 		{
 			lock(typeof(SAPServer))
 			{
-				if (netInvoke == null)
+				if (onCallDelegate == null)
 				{
 					// The delegates are kept in static fields so the garbage collector cannot
 					// reclaim them while native code still holds the function pointers. Installing
 					// happens once per process, and every later server shares these handlers.
-					netInvoke = new RfcApi.RFC_ONCALL(GenericServerFunction);
-					RfcApi.RfcInstallFunction("%%USER_GLOBAL_SERVER", netInvoke, "");
+					onCallDelegate = new RfcApi.RFC_ONCALL(GenericServerFunction);
+					RfcApi.RfcInstallFunction("%%USER_GLOBAL_SERVER", onCallDelegate, "");
 
 					onCheckTIDDelegate = new RfcApi.RFC_ON_CHECK_TID(GenericOnCheckTID);
 					onCommitDelegate = new RfcApi.RFC_ON_COMMIT(GenericOnCommit);

@@ -29,7 +29,7 @@ namespace SAP.Connector.Rfc
 
         RFC_CALL,
 
-        RFC_public_COM,
+        RFC_INTERNAL_COM,
 
         RFC_CLOSED,
 
