@@ -343,28 +343,28 @@ namespace SAP.Connector.Rfc
 					{
 						unsafe
 						{
-							return (*((double*) src.ToPointer()));
+							return *((double*)src.ToPointer());
 						}
 					}
 					case RFCTYPE.INT:
 					{
 						unsafe
 						{
-							return (*((int*)src.ToPointer()));
+							return *((int*)src.ToPointer());
 						}
 					}
 					case RFCTYPE.INT2:
 					{
 						unsafe
 						{
-							return (*((Int16*)src.ToPointer()));
+							return *((Int16*)src.ToPointer());
 						}
 					}
 					case RFCTYPE.INT1:
 					{
 						unsafe
 						{
-							return (*((byte*)src.ToPointer()));
+							return *((byte*)src.ToPointer());
 						}
 					}
 					case RFCTYPE.XMLDATA: /* varying conversion out of SAP */
